@@ -1,0 +1,64 @@
+using System;
+using System.Drawing;
+using System.CodeDom.Compiler;
+using Microsoft.CSharp;
+
+namespace valleNia
+{
+    // ENUMS  FIGURES********************************************************************************
+    /// <summary>
+    /// Basic Figures Enum
+    /// </summary>
+    public enum FigureTypes 
+    {
+        /// <summary>
+        /// These start at 1, so 0 is not a valid figure type.
+        /// </summary>
+        triangle = 1,
+        trapezium = 2,
+        chord = 3,
+        parallelogram = 4,
+        rectangle = 5,
+        circle = 6,
+        ellipse = 7        
+    };
+    /// <summary>
+    /// Cell Types Enum
+    /// </summary>
+    public enum CellType
+    {
+        ctNone,
+        ctText,
+        ctExpression,
+        ctNumber,
+        ctFormula,
+        ctSum,
+        ctImage
+    };
+
+    public enum HorizontalAlignmentConstants
+    {
+        Left = 0,
+        Right = 1,
+        Center = 2,
+        Table = 3
+    }
+    public enum DrawingType
+    {
+        dtNone,
+        dtImage,
+        dtVector,
+        dtPdfImage,
+        dtPdfVector,
+        dtDwfVector,
+        dtDwfImage,
+        dtIfc
+    };
+    public enum DrawingFilesTypes
+    {
+        None,
+        Image,
+        PDF,
+        Vector
+    }
+}
