@@ -39,6 +39,13 @@ namespace valleNia
         void Redo();
     }
 
+    /// <summary>
+    /// What an undo hands to the actions it undoes.
+    /// </summary>
+    public interface IUndoInfo
+    {
+    }
+
     public interface IActionsList
     {
         /// <summary>

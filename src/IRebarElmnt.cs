@@ -76,7 +76,7 @@ namespace valleNia
         /// <summary>
         /// When action is null, a new action is created unless createActionIfNull is false.
         /// </summary>
-        bool Save(bool saveMsrmnt, HostServices.IAction action, bool createActionIfNull=true);
+        bool Save(bool saveMsrmnt, IAction action, bool createActionIfNull=true);
 
         void SetRotation(vdFigure fig);
         /// <summary>
@@ -87,7 +87,7 @@ namespace valleNia
 
         void SetMarkingFigures(List<vdInsert> marks);
         void DeleteMarkingFigures();
-        void DeleteFigure(vdFigure fig, int figType, HostServices.IActionsList actionsList);
+        void DeleteFigure(vdFigure fig, int figType, IActionsList actionsList);
         void UpdateFigure(vdFigure fig, int figType);
         List<vdFigure> GetAuxiliaryFigs(vdFigure fig);
         void FigureVisibility();

@@ -61,4 +61,52 @@ namespace valleNia
         PDF,
         Vector
     }
+
+    /// <summary>
+    /// How a sheet was opened for work; stored by name in the sheet's XProperties.
+    /// </summary>
+    public enum DrawingOperationMode
+    {
+        Extraction
+    }
+
+    /// <summary>
+    /// What changed between two sets of drawing properties.
+    /// </summary>
+    public enum DrawingNotificationCode
+    {
+        None
+    }
+
+    /// <summary>
+    /// Kinds of figure detail (labels) kept with a figure; Undefined stands for any kind.
+    /// </summary>
+    public enum FigDtlType
+    {
+        Undefined = 0,
+        amFigData
+    }
+
+    /// <summary>
+    /// The figure type kept in a figure's FigType XProperty.
+    /// </summary>
+    public enum FigType
+    {
+        Undefined = 0,
+        Filled = 1
+    }
+
+    /// <summary>
+    /// Line modes of a measurement (IMsrmntBase.MSRMNTLineMode is an int).
+    /// </summary>
+    public static class LineMode
+    {
+        public const int PredefinedFixed = 1;
+    }
+
+    public enum ProjectViewNotificationCode
+    {
+        RefreshLocked,
+        ProjectLevelEnter
+    }
 }

@@ -12,7 +12,7 @@ namespace valleNia
 		public const double vdEpsilonDouble = 1e-6;
 		public const decimal EpsilonDecimal = 1e-9m;
 
-		public static double GetAccuracy(int accuracy)
+		public static double GetAccuracy(this int accuracy)
 		{
 			return Math.Pow(10, -accuracy);
 		}

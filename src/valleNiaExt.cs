@@ -17,7 +17,6 @@ using VectorDraw.Professional.Generics;
 using VectorDraw.Geometry;
 using ILStandardLIB;
 using ILVSLib;
-using vdFramedControl;
 using HostServices;
 using vdHatch = VectorDraw.Professional.vdFigures.vdHatch;
 using Activatar;
@@ -280,7 +279,7 @@ namespace valleNia {
 		#endregion
 
 		#region Functions and extentions for files
-		public static bool IsMeasurementLayer(vdLayer lr) { return (lr != null) && !lr.Deleted && (lr.MeasurementGID() != ""); }
+		public static bool IsMeasurementLayer(this vdLayer lr) { return (lr != null) && !lr.Deleted && (lr.MeasurementGID() != ""); }
 		#endregion
 
 		#region Extentions for projectees

@@ -50,7 +50,7 @@ namespace valleNia
         /// </summary>
         /// <param name="Source">El objeto vdPrimary fuente</param>
         /// <param name="Destination">El objeto vdPrimary destino.</param>
-        public static void CopyXProps(this vdPrimary Destination, vdPrimary Source, bool valuesAsStrings)
+        public static void CopyXProps(this vdPrimary Destination, vdPrimary Source, bool valuesAsStrings = false)
         {
             // Properties whose value is null are skipped, so a value already on the destination is
             // never cleared. With valuesAsStrings, each value is stored through ToString().
