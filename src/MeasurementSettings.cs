@@ -17,8 +17,8 @@ namespace valleNia
 		}
 
 		/// <summary>
-		/// The units system of the measurements: 0 metric, 1 imperial.
+		/// The units system of the measurements (UnitsLIB.Metric or UnitsLIB.Imperial).
 		/// </summary>
-		public int UnitsType { get; set; }
+		public int UnitsType { get; set; } = ILStandardLIB.UnitsLIB.Metric;
 	}
 }

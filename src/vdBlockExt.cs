@@ -112,5 +112,13 @@ namespace valleNia
 
       return true;
     }
+
+    /// <summary>
+    /// The document of an external-reference block; null for a plain block.
+    /// </summary>
+    public static vdDocument ToDocument(this vdBlock blk)
+    {
+      return blk == null ? null : blk.ExternalReference;
+    }
   }
 }

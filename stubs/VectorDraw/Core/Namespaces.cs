@@ -1,0 +1,23 @@
+// Stand-in for the VectorDraw CAD engine: namespaces src/ only imports, each with a tiny placeholder type so the using resolves.
+namespace VectorDraw.Professional.vdSelections { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.Utilities { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.Tools { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.vdTables.LegacyGraphicTables { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.vdLinetypes { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.vdCommands { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.vdCommandLine { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.UXUtilities { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.PrdDataClasses { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.ObjectDbTables { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.ModelessTools { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.ModelessCommand { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.Info { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.Generics { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.ErrorHandler { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.Dialogs { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.ComponentModel { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.CommandLines { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.Command { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.ArgumentTypes { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Professional.ACAD { internal static class CoreNamespaceAnchor { } }
+namespace VectorDraw.Platform { internal static class CoreNamespaceAnchor { } }
