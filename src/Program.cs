@@ -19,7 +19,7 @@ namespace valleNia
         /// valleNia.exe [datastore file]: without a file, the user's application-data folder keeps one.
         /// </summary>
         [STAThread]
-        static void Main(string[] args)
+        public static void Main(string[] args)
         {
             Application.EnableVisualStyles();
             string fileName = args.Length > 0 ? args[0] :
