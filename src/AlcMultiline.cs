@@ -510,7 +510,7 @@ namespace valleNia
             foreach (vdFigure fig in ents)
             if (!FigIsAux(fig))
             {
-                AlcMultilineAction.DoExpand(proj, msrmnt, fig as vdPolyline);
+                AlcMultilineAction.DoExpand(proj, msrmnt, fig);
             }
             msrmnt.Calculate();
         }

@@ -26,7 +26,7 @@ namespace valleNia {
     }
     public virtual HostServices.Services Services {
       get {
-        ilLIB.ThrowExceptionSNH("Services has not been defined");
+        if (m_Services == null) ilLIB.ThrowExceptionSNH("Services has not been defined");
         return m_Services;
       }
       set {

@@ -142,11 +142,8 @@ namespace valleNia
                 // shown only once.
                 if (isClosing)
                 {
-                    // TimeSpan.Minutes is only the minutes part (0-59), not the total elapsed
-                    // time. So the exit fires once at least two minutes have passed, for example
-                    // 2:10 gives 2. But at 61 minutes the value is 1 again, so a later tick may
-                    // not exit.
-                    if ((DateTime.Now - AppCloseStart).Minutes >= 2) Application.Exit();
+                    // The exit fires once at least two minutes in all have passed.
+                    if ((DateTime.Now - AppCloseStart).TotalMinutes >= 2) Application.Exit();
                 }                    
                 else if (!LicenseController.LicCtrl.PrdctInfo.ServerMachineLicensing.IsLockFileActive())
                 {

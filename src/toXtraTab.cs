@@ -186,9 +186,9 @@ using ILVSLib.Notifications;
                 if (aRemove)
 
                 {
-                    // Removing the selected page shifts selection to the previous index, for
-                    // example from 3 to 2.
-                    if (aTabPage == SelectedTabPage) cndx--;
+                    // Removing the selected page or one before it shifts the selection index
+                    // down, for example from 3 to 2.
+                    if (TabPages.IndexOf(aTabPage) <= cndx) cndx--;
 
                     aTabPage.Controls.Remove(aFrm);
                     aFrm.Dispose();

@@ -83,7 +83,7 @@ namespace valleNia {
 		public static string DBXRefsPath { get { return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Alconsoft\ExtrAXION\DBXRefs"; } }
 		public static string DBXRefsRunPath { get { return DBXRefsPath + @"\" + ilLIB.RunId; } }
 
-		static string fOpeningDWGerror = "";
+		internal static string fOpeningDWGerror = "";
 
 		#region Document Functions
 
@@ -263,9 +263,9 @@ namespace valleNia {
 			pD.PrintController.OnStartPrint(pD, ev);
 			foreach(vdDocument doc in sheets) {
 				// Each sheet's Regions layer is frozen only while it prints. Its previous frozen
-				// state is restored in finally even if printing fails. GetLayer is called with
-				// true, so the layer is created when absent.
-				bool isFrozen = doc.GetLayer(SpecialLayers.Regions, true).IsFrozen();
+				// state is restored in finally even if printing fails. GetLayer creates the layer
+				// when absent; false keeps its frozen state as found.
+				bool isFrozen = doc.GetLayer(SpecialLayers.Regions, false).IsFrozen();
 				try {
 					doc.GetLayer(SpecialLayers.Regions, true).SetFrozen(true, true, false);
 					doc.Print(printer);

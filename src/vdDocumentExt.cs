@@ -168,7 +168,6 @@ namespace valleNia
             ilLIB.ClearMem();
         }
         static string m_OpeningDwgError = "";
-        static string fOpeningDWGerror = "";
         static void aDoc_GenericError(object sender, string Membername, string errormessage)
         {
             // Only the most recent error is kept; each new one overwrites the previous message.
@@ -510,7 +509,7 @@ namespace valleNia
             int[] margins = new int[] { 20, 20, 20, 20 };
             printer.SetLayout(doc.Model);
             bool doPrintPageFormatRect = false;
-            vdLayer layer = doc.GetLayer(SpecialLayers.Regions);
+            vdLayer layer = doc.GetLayer(SpecialLayers.Regions, false);
             if (layer != null)
             {
                 vdEntities ents = layer.GetReferenceObjects();
@@ -1151,7 +1150,6 @@ namespace valleNia
                 {
                     if (aDoc != null)
                     {
-                        foreach (vdLayer lr in aDoc.Layers) aDoc.GetLayersList(layers);
                         aDoc.GetLayersList(layers);
                     }
                 }
@@ -1200,7 +1198,7 @@ namespace valleNia
                 {
                     vdInsert drawing = doc.MainDrawing();
                     if (drawing != null) drawing.Block.ToDocument().SetLayersVisibility(layersToShow, false, setLrVisFunc);
-                    else doc.SetLayersVisibility(layersToShow, false, setLrVisFunc);
+                    else doc.SetLayersVisibility(layersToShow, false, setLrVisFunc, skipMsrmntLayers);
                 }
                 else
                 {
@@ -1664,12 +1662,12 @@ namespace valleNia
             if (fileName.EndsWith(".dwg", StringComparison.OrdinalIgnoreCase) && LicenseController.FeatureSupported(LicenseController.dwg))
             {
                 success = ConversionUtilities.SaveDwg(doc, fileName);
-                if (!success) XtraMessageBox.Show(string.Format("Problem saving in dwg ({0})", fOpeningDWGerror));
+                if (!success) XtraMessageBox.Show(string.Format("Problem saving in dwg ({0})", valleNiaExt.fOpeningDWGerror));
             }
             else if (fileName.EndsWith(".dxf", StringComparison.OrdinalIgnoreCase))
             {
                 vdDXF.vdDXFSAVE sv = new vdDXF.vdDXFSAVE();
-                sv.SaveDXF(doc, fileName);
+                success = sv.SaveDXF(doc, fileName);
             }
             else if (fileName.EndsWith(".dwf", StringComparison.CurrentCultureIgnoreCase) && LicenseController.FeatureSupported(LicenseController.dwg))
             {
@@ -1756,7 +1754,7 @@ namespace valleNia
             }
             else if (fileName.EndsWith(".emf", StringComparison.OrdinalIgnoreCase) || fileName.EndsWith(".wmf", StringComparison.OrdinalIgnoreCase))
             {
-                OpenVDF.ConversionUtilities.OpenMetafile(fileName, d);
+                success = OpenVDF.ConversionUtilities.OpenMetafile(fileName, d);
             }
         }
         public static void doc_OnIsValidOpenFormat(object sender, string extension, ref bool success)
