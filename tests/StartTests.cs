@@ -33,7 +33,7 @@ namespace valleNia.Tests
             };
             Application.Idle += idle;
             try { Program.Main(new[] { file }); }
-            finally { Application.Idle -= idle; ilLIB.MainForm = null; }
+            finally { Application.Idle -= idle; ilLIB.MainForm = null; TestEnv.ClearGlobals(); }
 
             Assert.True(seen && servicesUp && itemFound);
             Assert.Null(exnServices.ExnAppServices);
@@ -80,7 +80,7 @@ namespace valleNia.Tests
             Assert.NotEqual("", msg);
             Assert.Equal(msg, XtraMessageBox.LastText);
             // The failed instance stays registered (its shut-down fails the same way): drop it.
-            CommonInfo.exnServices = null;
+            TestEnv.ClearGlobals();
         }
 
         [Fact]

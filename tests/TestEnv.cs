@@ -29,7 +29,19 @@ namespace valleNia.Tests
         public void Dispose()
         {
             exnServices.Terminate();
+            ClearGlobals();
             try { File.Delete(FileName); } catch (IOException) { }
+        }
+
+        /// <summary>
+        /// Terminate leaves the libraries' application object set: tests that follow must not reach
+        /// a terminated one.
+        /// </summary>
+        public static void ClearGlobals()
+        {
+            HostServices.CommonInfo.exnServices = null;
+            ILVSLib.ilLIB.ApplicationGlobalObject = null;
+            ILStandardLIB.ilStandardLIB.ApplicationGlobalObject = null;
         }
     }
 }
