@@ -22,6 +22,7 @@ namespace valleNia
         static void Main(string[] args)
         {
             Application.EnableVisualStyles();
+            ILVSLib.Notifications.NotificationsManager.AddNotificationClient(new ProjectsControl());
             string fileName = args.Length > 0 ? args[0] :
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "valleNia", "valleNia.db");
             // Initialize shows its own message when the services can't start.

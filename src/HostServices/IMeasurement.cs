@@ -24,8 +24,8 @@ namespace HostServices
 	/// </summary>
 	public enum MsrmntFields
 	{
-		MSRMNTGID, MSRMNTProjGID, MSRMNTDRNGGID, MSRMNTOwnerGID, MSRMNTMCGID, MSRMNTLRGID, MSRMNTType, MSRMNTDescr,
-		MSRMNTUnit, MSRMNTColor, MSRMNTLineWidth, MSRMNTLineMode, MSRMNTLineColorTransparency, MSRMNTLinePosition,
+		MSRMNTGID, MSRMNTProjGID, MSRMNTDRNGGID, MSRMNTOwnerGID, MSRMNTMCGID, MSRMNTType, MSRMNTDescr,
+		MSRMNTColor, MSRMNTLineWidth, MSRMNTLineMode, MSRMNTLineColorTransparency, MSRMNTLinePosition,
 		MSRMNTComments, MSRMNTLabel, MSRMNTCoef, MSRMNTParamsDef, MSRMNTExpr, MSRMNTAnalysisInTriangles,
 		MSRMNTCustomMeasurementGID, MSRMNTNonDrngValue, MSRMNTCount, MSRMNTLength, MSRMNTArea, MSRMNTValue,
 		MSRMNTLengthL, MSRMNTAreaL, MSRMNTValueL, MSRMNTLengthR, MSRMNTAreaR, MSRMNTValueR, MSRMNTUpdateDateTime
@@ -36,6 +36,6 @@ namespace HostServices
 	/// </summary>
 	public enum MsrmntInstncFields
 	{
-		MIMsrmntGID, MINo, MIJobType, MISign, MIData, MIParams, MIDescr, MIExpr, MIValue, MIValueL, MIValueR
+		MIMsrmntGID, MINo, MIJobType, MISign, MIData, MIParams, MIDescr
 	}
 }
