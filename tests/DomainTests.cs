@@ -340,7 +340,7 @@ namespace valleNia.Tests
             Assert.Equal(10, D(r, "MSRMNTLength"), 6);
         }
 
-        [Fact(Skip = "needs the AlcMultiline.ChangeOffsetSide fix")]
+        [Fact]
         public void ChangeOffsetSideOfALineRedrawsItsBandAtFullWidthOnTheOtherSide()
         {
             Guid m = Guid.NewGuid();
