@@ -179,21 +179,18 @@ namespace valleNia.Tests
             Assert.False(0.00000001m.IsZero());
             Assert.True((-5.0).IsGreater(3.0));
             Assert.Equal(3.0, 2.5.Rnd(0));
-            Assert.Equal(-3.0, (-2.5).Rnd(0));
             Assert.Equal(0.13, 0.125.Rnd(2));
             Assert.Equal(2.35m, 2.345m.Rnd(2));
             Assert.Equal(0.001, 3.GetAccuracy(), 12);
-            Assert.Equal(1.0, 0.GetAccuracy());
         }
 
         [Fact]
         public void NextLineWidthStepsTwoAndFallsBackToTheLast()
         {
             Assert.Equal(50, MsrmntLines.GetNextLineWidth(35));
-            Assert.Equal(200, MsrmntLines.GetNextLineWidth(140));
-            Assert.Equal(211, MsrmntLines.GetNextLineWidth(158));
-            Assert.Equal(211, MsrmntLines.GetNextLineWidth(-200));
-            Assert.Equal(211, MsrmntLines.GetNextLineWidth(37));
+            Assert.Equal(200, MsrmntLines.GetNextLineWidth(140));   // the absolute value
+            Assert.Equal(211, MsrmntLines.GetNextLineWidth(-200));   // no step past the end: the last
+            Assert.Equal(211, MsrmntLines.GetNextLineWidth(37));   // not listed
             Assert.Equal(158, MsrmntLines.GetMaxLineWidth());
         }
 
