@@ -32,7 +32,8 @@ namespace Extensions
             if (s == null) return false;
             s = s.Trim();
             if (s.IndexOf('.') < 0) s = s.Replace(',', '.');
-            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+            // "NaN" and "Infinity" are no numbers.
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value) && !double.IsNaN(value) && !double.IsInfinity(value);
         }
 
         /// <summary>
