@@ -422,10 +422,10 @@ namespace VectorDraw.Geometry
             else { startAng = a2; endAng = a1; }
             return true;
         }
-        /// <summary>Bulge of an arc (centre, radius, start and end angles, counter-clockwise).</summary>
-        public static double Arc2BulgeChord(gPoint center, double radius, double startAng, double endAng)
+        /// <summary>Bulge of an arc (centre, radius, chord length) that sweeps the included angle counter-clockwise.</summary>
+        public static double Arc2BulgeChord(gPoint center, double radius, double chord, double includedAngle)
         {
-            double sweep = FixAngle(endAng - startAng);
+            double sweep = FixAngle(includedAngle);
             if (sweep == 0) sweep = 2 * Math.PI;
             return Math.Tan(sweep / 4);
         }

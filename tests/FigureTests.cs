@@ -1,0 +1,279 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using VectorDraw.Geometry;
+using VectorDraw.Professional.Components;
+using VectorDraw.Professional.Constants;
+using VectorDraw.Professional.vdFigures;
+using VectorDraw.Professional.vdObjects;
+using VectorDraw.Professional.vdPrimaries;
+using VectorDraw.Render;
+using Xunit;
+
+namespace valleNia.Tests
+{
+    /// <summary>An interface answered by name (get_X → value) for the contracts that callers hand in.</summary>
+    public class Fake : RealProxy
+    {
+        readonly Func<string, object> f;
+        Fake(Type t, Func<string, object> f) : base(t) { this.f = f; }
+        public override IMessage Invoke(IMessage msg)
+        {
+            var m = (IMethodCallMessage)msg;
+            return new ReturnMessage(f(m.MethodName), null, 0, m.LogicalCallContext, m);
+        }
+        public static T Of<T>(Func<string, object> f) { return (T)new Fake(typeof(T), f).GetTransparentProxy(); }
+        /// <summary>A project whose drawings have decimal units and show the origin at (1, 2).</summary>
+        public static IProjectDomainExt Proj()
+        {
+            var props = Of<IDrawingProperties>(n => n == "get_UnitsType" ? 2 : n == "get_ShowOrigin" ? true : n == "get_OriginX" ? 1.0 : n == "get_OriginY" ? (object)2.0 : null);
+            return Of<IProjectDomainExt>(n => n == "GetDrawingProperties" ? props : null);
+        }
+    }
+
+    public class FigureTests
+    {
+        internal static vdDocument Doc() { return new vdDocumentComponent().Document; }
+        /// <summary>A polyline of (x, y, bulge) triples, added to the model on layer lr (or the active one).</summary>
+        internal static vdPolyline Pl(vdDocument d, bool closed, params double[] v)
+        {
+            var pl = new vdPolyline(d);
+            for (int i = 0; i < v.Length; i += 3) pl.VertexList.Add(v[i], v[i + 1], 0, v[i + 2]);
+            pl.Flag = closed ? VdConstPlineFlag.PlFlagCLOSE : VdConstPlineFlag.PlFlagOPEN;
+            d.Model.Entities.AddItem(pl);
+            return pl;
+        }
+        static vdPolyline Rect10x5(vdDocument d) { return Pl(d, true, 0, 0, 0, 10, 0, 0, 10, 5, 0, 0, 5, 0); }
+
+        // ---- J25 polyline data
+        [Fact]
+        public void PolylineAreaAndInfoComeFromVerticesAndBulges()
+        {
+            var d = Doc();
+            var pl = Rect10x5(d);
+            Assert.Equal(50, pl.GetPolylineArea(2, 0));
+            var info = pl.GetInfo(2);
+            Assert.Equal(2 + 1 + 4 + 1 + 4, info.Count);
+            Assert.EndsWith(": 30", info[0]);
+            Assert.EndsWith(": 50", info[1]);
+            Assert.Equal(new[] { "1 : 10", "2 : 5", "3 : 10", "4 : 5" }, info.Skip(3).Take(4));
+            Assert.Equal("3 : 10/5", info[10]);
+            pl.VertexList[0].Bulge = 1;   // half disc outside the first side
+            Assert.Equal(Math.Round(50 + Math.PI * 25 / 2, 3), pl.GetPolylineArea(3, 0));
+            Assert.Equal(Math.Round(5 * Math.PI, 6), Math.Round(pl.SideLength(pl.VertexList[0], pl.VertexList[1]), 6));
+            // tilted: plan area 50, by triangles the true 10 x 5·√2; the helper property goes again
+            pl.VertexList[0].Bulge = 0;
+            pl.VertexList[2].z = 5; pl.VertexList[3].z = 5;
+            Assert.Equal(50, pl.GetPolylineArea(2, 0));
+            Assert.Equal(Math.Round(50 * Math.Sqrt(2), 2), pl.GetPolylineArea(2, 1));
+            Assert.Equal("", pl.GetXPropStr("AnalysisInTriangles"));
+            Assert.Equal(0, Pl(d, false, 0, 0, 0, 10, 0, 0, 10, 5, 0).GetPolylineArea(2, 0));
+        }
+
+        [Fact]
+        public void SideLengthsAreReadAndSetAlongTheOldDirections()
+        {
+            var pl = Pl(Doc(), false, 0, 0, 0, 10, 0, 0, 10, 5, 1, 0, 5, 0);
+            Assert.Equal(new double[] { 10, 5, -1 }, pl.GetSideLengths());
+            pl.SetSideLengths(new[] { 4.0, 2, 0 });
+            // the arc keeps its shape: its end vertex moves with the one before it
+            Assert.Equal(new double[] { 0, 0, 4, 0, 4, 2, -6, 2 }, pl.VertexList.SelectMany(v => new[] { Math.Round(v.x, 9), Math.Round(v.y, 9) }));
+        }
+
+        [Fact]
+        public void FigureDataAndHeightsAreReadPerNodeOrPerSegment()
+        {
+            var d = Doc();
+            var pl = Pl(d, false, 0, 0, 0, 10, 0, 0, 10, 5, 0, 0, 5, 0);
+            string p = null; bool perNode = false;
+            pl.SetXProp("FigData", "Height=1/2/3/4");
+            Assert.Equal(new[] { "1", "2", "3", "4" }, pl.GetFigureData(ref p, ref perNode));
+            Assert.Equal("Height", p); Assert.True(perNode);
+            pl.SetXProp("FigData", "Length=1/2/3");
+            Assert.Equal(3, pl.GetFigureData(ref p, ref perNode).Length);
+            Assert.False(perNode);
+            pl.Flag = VdConstPlineFlag.PlFlagCLOSE;   // 4 segments now
+            Assert.Null(pl.GetFigureData(ref p, ref perNode));
+            pl.SetXProp("FigData", "Height=2/3;Width=1");
+            Assert.Equal(new double[] { 2, 3, 3, 3 }, pl.GetNodesHeights("Height=9"));
+            pl.DeleteXProp("FigData");
+            Assert.Equal(new double[] { 9, 9, 9, 9 }, pl.GetNodesHeights("Height=9"));
+            Assert.Equal(new double[] { 0, 0, 0, 0 }, pl.GetNodesHeights("Height=?"));
+        }
+
+        [Fact]
+        public void SlopePolylineRisesFromTheFirstSide()
+        {
+            var d = Doc();
+            double qb = Math.Tan(Math.PI / 8);   // quarter arc from (10,10) round (5,5) to (0,10)
+            var pl = Pl(d, false, 0, 0, 0, 10, 0, 0, 10, 10, qb, 0, 10, 0);
+            var s = pl.GetPolylineInSlope(45, 1, true);
+            Assert.Equal(new double[] { 1, 1, 11, 11 }, s.VertexList.Select(v => Math.Round(v.z, 9)));
+            Assert.Equal(VdConstPlineFlag.PlFlagCLOSE, s.Flag);
+            Assert.True(s.ExtrusionVector.z > 0);
+            // the arc tilts with the plane: the centre (5,5) rises 5, so the arc sweeps acos(1/3)
+            Assert.Equal(Math.Tan(Math.Acos(1.0 / 3) / 4), s.VertexList[2].Bulge, 9);
+            Assert.Contains(s, d.ActiveLayOut.Entities.Cast<vdFigure>());
+        }
+
+        [Fact]
+        public void RectsAndCirclesAreRecognisedAndReversed()
+        {
+            var d = Doc();
+            var pl = Rect10x5(d);
+            var r = pl.PolylineToRect();
+            Assert.Equal(10, r.Width); Assert.Equal(5, Math.Abs(r.Height));
+            Assert.Equal(50, r.Area());
+            pl.VertexList[2].x = 11; pl.VertexList[3].x = 1;   // a parallelogram
+            Assert.Null(pl.PolylineToRect());
+            var c = Pl(d, false, 0, 0, 1, 10, 0, 1, 0, 0, 0);
+            var circle = c.PolylineToCircle();
+            Assert.Equal(5, circle.Radius); Assert.Equal(new gPoint(5, 0), circle.Center);
+            c.VertexList[1].Bulge = 0.5;
+            Assert.False(c.IsCircle());
+            var o = Pl(d, false, 0, 0, 0.5, 10, 0, 0, 10, 5, 0);
+            o.ReversePolylineVertexes();
+            Assert.Equal(new double[] { 10, 5, 10, 0, 0, 0 }, o.VertexList.SelectMany(v => new[] { v.x, v.y }));
+            Assert.Equal(new[] { 0, -0.5, 0 }, o.VertexList.Select(v => v.Bulge));
+        }
+
+        // ---- J24 figures and XProperties
+        [Fact]
+        public void FiguresGetPerLayerIdsAndKeepTheirLabels()
+        {
+            var d = Doc();
+            var lr = d.Layers.Add("M");
+            Func<vdFigure, vdFigure> on = f => { f.Layer = lr; d.Model.Entities.AddItem(f); return f; };
+            var fig = on(Rect10x5(d));
+            var other = on(new vdLine(d));
+            Assert.Equal(1ul, fig.LrFigId()); Assert.Equal(2ul, other.LrFigId()); Assert.Equal(1ul, fig.LrFigId());
+            Assert.Equal("2", lr.GetXPropStr("lrFigCounter")); Assert.Equal("1", fig.GetXPropStr("lrFigId"));
+            Assert.Same(other, lr.GetFigByLrFigId(2));
+            Assert.Equal(0ul, new vdLine().LrFigId());   // no layer: no id
+            Func<FigDtlType, vdInsert> lbl = t => { var i = (vdInsert)on(new vdInsert(d)); i.SetMsrmntXProp(MsrmntXPropsEnum.LabelType, (int)t); return i; };
+            vdInsert l1 = lbl(FigDtlType.amFigData), l2 = lbl(FigDtlType.Undefined), old = lbl(FigDtlType.amFigData);
+            Assert.Equal(FigDtlType.amFigData, l1.FigLabelType()); Assert.Equal(FigDtlType.Undefined, fig.FigLabelType());
+            fig.SetFigLabelsHandles(l1.LrFigId()); fig.SetFigLabelsHandles(l2.LrFigId());
+            // a label stored the old way, by handles, is moved to ids on both sides
+            old.SetXProp("LabelFigHandle", fig.HandleId);
+            fig.SetXProp("FigLabelsHandles", old.HandleId.ToString());
+            Assert.Equal(new[] { l1, old }, fig.GetFigureLabels(FigDtlType.amFigData));
+            Assert.Equal("3;4;5", fig.GetXPropStr("FigLabelsIds"));
+            Assert.Equal("", fig.GetXPropStr("FigLabelsHandles")); Assert.Equal("", old.GetXPropStr("LabelFigHandle"));
+            Assert.Equal("1", old.GetXPropStr("LabelFigId"));
+            Assert.Equal(3, fig.GetFigureLabels(FigDtlType.Undefined).Count);
+            fig.ClearFigureLabels(FigDtlType.amFigData);
+            Assert.Equal("4", fig.GetXPropStr("FigLabelsIds"));
+            Assert.DoesNotContain(l1, d.Model.Entities); Assert.Contains(l2, d.Model.Entities);
+            fig.ClearFigureLabels(FigDtlType.Undefined);
+            Assert.Null(fig.GetFigureLabels(FigDtlType.Undefined));
+            Assert.DoesNotContain(l2, d.Model.Entities);
+        }
+
+        [Fact]
+        public void XPropsAreCopiedSetAndFoundByName()
+        {
+            var d = Doc();
+            var lr = d.Layers.Add("M");
+            lr.SetMsrmntXProp(MsrmntXPropsEnum.MSRMNTGID, Guid.NewGuid());
+            Assert.True(lr.IsMeasurementLayer());   // read back by its literal name
+            lr.SetMsrmntXProp(MsrmntXPropsEnum.MSRMNTLineWidth, "2.5");
+            Assert.Equal(2.5, lr.GetMsrmntXPropDouble(MsrmntXPropsEnum.MSRMNTLineWidth));
+            Assert.Equal(2, lr.GetMsrmntXPropInt(MsrmntXPropsEnum.MSRMNTLineWidth));
+            lr.DeleteMsrmntXProp(MsrmntXPropsEnum.MSRMNTGID);
+            Assert.False(lr.IsMeasurementLayer());
+            var src = new vdLine(d); var dst = new vdLine(d);
+            src.SetXProp("A", 5); src.SetXProp("N", null);
+            dst.SetXProp("N", "kept");
+            dst.CopyXProps(src, true);
+            Assert.Equal("5", dst.XPropVal("A")); Assert.Equal("kept", dst.XPropVal("N"));
+            dst.UpdateXProp("N", null); Assert.Equal("kept", dst.XPropValStr("N"));
+            dst.SetXProp("N", null); Assert.Equal("", dst.GetXPropStr("N"));
+            Assert.Equal("", ((vdLine)null).XPropValStr("A"));
+            Assert.Equal(Guid.Empty, src.alcId());
+            Guid id = src.alcId(true);
+            Assert.Equal(id, src.alcId(true));
+            d.Model.Entities.AddItem(dst); d.Model.Entities.AddItem(src);
+            Assert.Same(src, d.GetFigureByAlcId(id));
+            var blk = d.Blocks.Add("B"); blk.Entities.AddItem(src);
+            Assert.Same(src, blk.GetFigureByAlcId(id));
+            Assert.Null(lr.GetFigureByAlcId(id));
+            Assert.Same(src, d.Model.Entities.GetEntityOnXProp("AlcId", id.ToString().ToUpper()));
+            src.Deleted = true;
+            Assert.Null(d.Model.Entities.GetEntityOnXProp("AlcId", id.ToString()));
+            dst.SetXProp("KeepColor", 1); Assert.True(dst.KeepColor());
+        }
+
+        [Fact]
+        public void TrimKeepsWhatLiesInsideTheRect()
+        {
+            var d = Doc();
+            var rect = new vdRect(d, new gPoint(0, 0), 10, 10, 0);
+            Func<vdFigure, vdFigure> add = f => { d.Model.Entities.AddItem(f); return f; };
+            add(rect);
+            add(new vdLine(d, new gPoint(-5, 5), new gPoint(5, 5)));
+            add(new vdLine(d, new gPoint(20, 20), new gPoint(30, 20)));
+            add(new vdLine(d, new gPoint(1, 1), new gPoint(2, 2)));
+            add(new vdCircle(d, new gPoint(10, 5), 2));
+            add(new vdArc(d, new gPoint(10, 5), 2, 0, Math.PI));
+            add(new vdEllipse(d) { Center = new gPoint(10, 5), MajorLength = 4, MinorLength = 2 });
+            Pl(d, false, -5, 2, 0, 5, 2, 0, 5, -5, 0);
+            add(new vdRect(d, new gPoint(5, 4), 10, 2, 0));
+            var blk = d.Blocks.Add("B");
+            blk.Entities.AddItem(new vdLine(d, new gPoint(-1, 1), new gPoint(1, 1)));
+            var ins = add(new vdInsert(d) { Block = blk, InsertionPoint = new gPoint(0, 0), Xscale = 1, Yscale = 1, Zscale = 1 });
+            var hatch = add(new vdPolyhatch(d));
+            var txt = add(new vdText(d) { TextString = "t", InsertionPoint = new gPoint(20, 20) });
+            d.Model.Entities.TrimEntities(rect);
+            Func<double, string> r = v => Math.Round(v, 6).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            Func<double, string> deg = a => r(Math.Round(Globals.RadiansToDegrees(a), 1));
+            var live = d.Model.Entities.Where(f => !f.Deleted).Select(f =>
+                f is vdLine ? "L" + r(((vdLine)f).StartPoint.x) + "," + r(((vdLine)f).StartPoint.y) + " " + r(((vdLine)f).EndPoint.x) + "," + r(((vdLine)f).EndPoint.y)
+                : f is vdArc ? "A" + deg(((vdArc)f).StartAngle) + "-" + deg(((vdArc)f).EndAngle)
+                : f is vdEllipse ? "E" + deg(((vdEllipse)f).StartAngle) + "-" + deg(((vdEllipse)f).EndAngle) : f.GetType().Name).OrderBy(x => x);
+            Assert.Equal(new[] { "A90-180", "A90-270", "E90-270", "L0,1 1,1", "L0,2 5,2", "L0,5 5,5", "L1,1 2,2", "L10,6 5,6", "L5,2 5,0", "L5,4 10,4", "L5,6 5,4", "vdRect", "vdText" }, live);
+            Assert.True(ins.Deleted && hatch.Deleted);
+            Assert.False(txt.DoTrim2(rect));
+            // an image keeps its pixels and is clipped: pixel y runs down from the top edge
+            var def = new vdImageDef(); def.Image.Image = new Bitmap(100, 50);
+            var img = new vdImage(d, def, new gPoint(0, 0), 10, 0);
+            Assert.True(img.DoTrim2(new vdRect(d, new gPoint(0, 0), 2, 2, 0)));
+            Assert.Contains(img.ClipBoundary, p => Math.Abs(p.x - 20) < 1e-9 && Math.Abs(p.y - 30) < 1e-9);
+            Assert.DoesNotContain(img.ClipBoundary, p => p.x > 20 + 1e-9 || p.y < 30 - 1e-9);
+        }
+
+        // ---- J26 comparison
+        [Fact]
+        public void FigIsSameMatchesWithinTheAccuracyAndCachesBlocks()
+        {
+            vdDocument a = Doc(), b = Doc();
+            Func<vdDocument, double, vdLine> line = (d, dx) => { var l = new vdLine(d, new gPoint(dx, 0), new gPoint(10 + dx, 5)); d.Model.Entities.AddItem(l); return l; };
+            Assert.True(line(a, 0).FigIsSame(line(b, 0.0004), 3));
+            Assert.False(line(a, 0).FigIsSame(line(b, 0.0004), 4));
+            Assert.False(line(a, 0).FigIsSame(Pl(b, false, 0, 0, 0, 10, 5, 0), 3));
+            var t1 = new vdText(a) { TextString = "Abc", InsertionPoint = new gPoint(1, 1) };
+            var t2 = new vdText(b) { TextString = "aBC", InsertionPoint = new gPoint(1, 1) };
+            Assert.True(t1.FigIsSame(t2, 6));
+            t2.TextString = "abd";
+            Assert.False(t1.FigIsSame(t2, 6));
+            Func<vdDocument, double, vdInsert> ins = (d, dx) =>
+            {
+                var blk = d.Blocks.FindName("B") ?? d.Blocks.Add("B");
+                if (blk.Entities.Count == 0) blk.Entities.AddItem(new vdLine(d, new gPoint(0, 0), new gPoint(1, 1)));
+                return new vdInsert(d) { Block = blk, InsertionPoint = new gPoint(dx, 0), Xscale = 1, Yscale = 1 };
+            };
+            vdCompareExt.ClearCheckedBlocks();
+            Assert.True(ins(a, 0).FigIsSame(ins(b, 0), 6));
+            Assert.False(ins(a, 0).FigIsSame(ins(b, 1), 6));   // placed elsewhere
+            ((vdLine)b.Blocks.FindName("B").Entities[0]).EndPoint = new gPoint(2, 2);
+            Assert.True(ins(a, 0).FigIsSame(ins(b, 0), 6));    // the block was found the same already
+            vdCompareExt.ClearCheckedBlocks();
+            Assert.False(ins(a, 0).FigIsSame(ins(b, 0), 6));
+            ((vdLine)b.Blocks.FindName("B").Entities[0]).EndPoint = new gPoint(1, 1);
+            Assert.False(ins(a, 0).FigIsSame(ins(b, 0), 6));   // and now found modified
+            vdCompareExt.ClearCheckedBlocks();
+        }
+    }
+}
