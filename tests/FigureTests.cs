@@ -244,6 +244,81 @@ namespace valleNia.Tests
             Assert.DoesNotContain(img.ClipBoundary, p => p.x > 20 + 1e-9 || p.y < 30 - 1e-9);
         }
 
+        [Fact]
+        public void AttachCO2FigPutsTheCalculationObjectBeforeTheFigure()
+        {
+            var d = Doc();
+            var lr = d.Layers.Add("M");
+            var pl = Rect10x5(d); pl.Layer = lr;
+            lr.SetFrozen(true);
+            var act = d.ActiveLayer;
+            int cntr = 2;
+            var alc = pl.AttachCO2Fig(new TemplateParams(), true, 2, 2, "Slab", ref cntr, Fake.Proj());
+            Assert.Equal(6, cntr);   // one length text a side, numbered on from 2
+            Assert.Same(alc, d.Model.Entities[0]); Assert.Same(pl, d.Model.Entities[1]);
+            Assert.Equal(new[] { "3: 20.00", "4: 10.00", "5: 20.00", "6: 10.00", "200", "Slab" }, alc.coEntities.Cast<vdText>().Select(t => t.TextString));
+            Assert.Equal(0.15, ((vdText)alc.coEntities[0]).Height, 9);
+            Assert.Equal(alc.HandleId, pl.XPropVal("CalcObjHandleId"));
+            Assert.False(lr.IsFrozen()); Assert.Same(act, d.ActiveLayer);
+            cntr = 0;
+            Assert.Same(alc, pl.AttachCO2Fig(null, true, 1, 2, "", ref cntr, null));   // found again by its handle
+            Assert.Equal(2, d.Model.Entities.Count);
+        }
+
+        [Fact]
+        public void FiguresBecomePolylinesAndJoinOthers()
+        {
+            var d = Doc();
+            var c = new vdCircle(d, new gPoint(1, 1), 2); d.Model.Entities.AddItem(c);
+            c.SetXProp("X", 1);
+            var cp = c.ToPolyline(true);
+            Assert.Equal(Math.PI * 4, cp.Area(), 9); Assert.True(cp.IsClosed);
+            Assert.Same(c.Layer, cp.Layer); Assert.Contains(cp, d.ActiveLayOut.Entities);
+            Assert.Same(cp, cp.ToPolyline(true));
+            var e = new vdEllipse(d) { Center = new gPoint(0, 0), MajorLength = 4, MinorLength = 2 };
+            e.SetXProp("X", 1);
+            var ep = e.ToPolyline(false);
+            Assert.Equal("1", ep.GetXPropStr("X")); Assert.DoesNotContain(ep, d.ActiveLayOut.Entities);
+            Assert.Equal(e.Length(), ep.Length(), 6);
+            Assert.Equal(new[] { 3, 4, 0 }, new vdFigure[] { Pl(d, false, 0, 0, 0, 1, 0, 0, 1, 1, 0, 0, 1, 0), Rect10x5(d), c }.Select(f => f.SidesNo()));
+            // curves joined end to end, before the start too
+            vdPolyline pl = null;
+            new vdLine(d, new gPoint(0, 0), new gPoint(10, 0)).AddToPolyline(d, ref pl);
+            Assert.True(new vdLine(d, new gPoint(10, 0), new gPoint(10, 5)).AddToPolyline(d, ref pl));
+            Assert.True(Pl(d, false, -10, 0, 0, -5, 1, 0, 0, 0, 0).AddToPolyline(d, ref pl));
+            Assert.False(new vdLine(d, new gPoint(50, 0), new gPoint(60, 0)).AddToPolyline(d, ref pl));
+            Assert.Equal(new double[] { -10, 0, -5, 1, 0, 0, 10, 0, 10, 5 }, pl.VertexList.SelectMany(v => new[] { v.x, v.y }));
+            Assert.Contains(pl, d.ActiveLayOut.Entities);
+        }
+
+        [Fact]
+        public void FiguresAreHighlightedSelectedAndDeleted()
+        {
+            var d = Doc();
+            var lr = d.Layers.Add("L");
+            var l = new vdLine(d, new gPoint(0, 0), new gPoint(1, 1)) { Layer = lr };
+            d.Model.Entities.AddItem(l);
+            l.SetHighlight(true); Assert.True(l.HighLight);
+            Assert.True(l.AddToSelection()); Assert.False(l.AddToSelection());
+            Assert.True(l.ShowGrips); Assert.Contains(l, d.GetGripsCollection());
+            lr.Lock = true;
+            l.Delete();
+            Assert.True(l.Deleted && lr.Lock);
+            // a picked point: read from the input, its helper figure removed
+            d.InputPoints.Enqueue(new gPoint(3, 4));
+            Assert.Equal(new gPoint(3, 4), d.GetTempPoint("pick"));
+            Assert.Equal("", d.ToolTipText);
+            Assert.Null(d.GetTempPoint());
+            Assert.True(d.ActiveLayOut.Entities.All(f => f.Deleted || !(f is vdPoint)));
+            var pts = new gPoints { new gPoint(0, 0), new gPoint(0, 0), new gPoint(0, 0), new gPoint(1, 0) }.RemoveConsecutiveDuplicates();
+            Assert.Equal(2, pts.Count);
+            Assert.Equal(new double[] { 0, 2, 4, 6, 8 }, vdArcExt.GetArcHeights(5, 0, 8));
+            // a closed outline raised on heights: base ring, top ring, one face a side
+            var pf = vdPolyfaceExt.AddPolyface(d, lr, new gPoints { new gPoint(0, 0), new gPoint(4, 0), new gPoint(4, 3), new gPoint(0, 0) }, new double[] { 1, 2, 3 }, 10);
+            Assert.Equal(new double[] { 10, 10, 10, 11, 12, 13 }, pf.VertexList.Select(p => p.z));
+            Assert.Equal(new[] { 1, 4, 5, 2, -1, 2, 5, 6, 3, -1, 3, 6, 4, 1, -1 }, pf.FaceList);
+        }
+
         // ---- J26 comparison
         [Fact]
         public void FigIsSameMatchesWithinTheAccuracyAndCachesBlocks()
