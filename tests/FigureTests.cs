@@ -319,6 +319,111 @@ namespace valleNia.Tests
             Assert.Equal(new[] { 1, 4, 5, 2, -1, 2, 5, 6, 3, -1, 3, 6, 4, 1, -1 }, pf.FaceList);
         }
 
+        // ---- J16 template parameters
+        [Fact]
+        public void TemplateParamsAreSavedAndReloadedThroughTheServices()
+        {
+            using (new TestEnv())
+            {
+                var sv = exnServices.ExnAppServices.InstanceServices;
+                var p = TemplateParams.GetParams(sv);   // nothing stored yet: the defaults
+                Assert.Equal(1.5, p.TextHeight); Assert.Equal("0.5;10.5;1", p.MeasuremntsTableColumnWidths);
+                p.TextHeight = 2.5; p.DimensionsColor = Color.Green; p.ShowCount = true; p.XLSImageHeight = 100;
+                p.WPsTableColumnWidths = "8; ;2"; p.MeasuremntsTableColumnWidths = "1;2.5;3";
+                p.SaveParams(sv);
+                var q = TemplateParams.GetParams(sv);
+                Assert.Equal(2.5, q.TextHeight); Assert.Equal(Color.Green.ToArgb(), q.DimensionsColor.ToArgb());
+                Assert.True(q.ShowCount); Assert.Equal(100, q.XLSImageHeight);
+                Assert.Equal("8;2", q.WPsTableColumnWidths); Assert.Equal("1;2.5;3", q.MeasuremntsTableColumnWidths);
+                var ci = System.Threading.Thread.CurrentThread.CurrentCulture;
+                try
+                {   // callers see the widths in the display number format
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                    Assert.Equal("1;2,5;3", q.MeasuremntsTableColumnWidths);
+                }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = ci; }
+            }
+        }
+
+        [Fact]
+        public void TemplateWidthsAreCheckedAndEverySettingCopied()
+        {
+            var p = new TemplateParams();
+            var ex = Assert.Throws<ILVSLib.ilMessageException>(() => p.MeasuremntsTableColumnWidths = "1;2");
+            Assert.Contains("three numbers", ex.Message);
+            Assert.Contains("two numbers", Assert.Throws<ILVSLib.ilMessageException>(() => p.WPsTableColumnWidths = "9;x").Message);
+            Assert.Throws<ILVSLib.ilMessageException>(() => p.WPsTableColumnWidths = "1;2;3");
+            p.ScaleLineWidth = 0; Assert.Equal(2, p.ScaleLineWidth);
+            int n = 1;
+            foreach (var pi in typeof(TemplateParams).GetProperties().Where(x => x.CanWrite))
+                pi.SetValue(p, pi.PropertyType == typeof(bool) ? !(bool)pi.GetValue(p) : pi.PropertyType == typeof(double) ? n + 0.5
+                    : pi.PropertyType == typeof(int) ? n : pi.PropertyType == typeof(Color) ? (object)Color.FromArgb(n, n, n) : pi.Name[0] == 'W' ? "3;4" : "1;2;3", null);
+            var q = new TemplateParams();
+            q.CopyFrom(p);
+            var all = typeof(TemplateParams).GetProperties();
+            foreach (var pi in all) Assert.Equal(pi.GetValue(p), pi.GetValue(q));
+            p.SetDefaults();
+            foreach (var pi in all) Assert.Equal(pi.GetValue(new TemplateParams()), pi.GetValue(p));
+        }
+
+        [Fact]
+        public void TemplateColoursAreKeptByIdAndAppliedAgain()
+        {
+            var d = Doc();
+            var p = new TemplateParams { AreaSegmentsColor = Color.Green };
+            var pl = Rect10x5(d); pl.HatchProperties = new vdHatchProperties(VdConstFill.VdFillModeSolid);
+            p.DefineColor(pl, TemplateColors.clrMeasurements, TemplateColors.clrAreaSegmentsColor);
+            Assert.Equal(Color.Blue.ToArgb(), pl.PenColor.SystemColor.ToArgb()); Assert.Equal(Color.Green.ToArgb(), pl.HatchProperties.FillColor.SystemColor.ToArgb());
+            p.MeasurementsColor = Color.Olive; p.SetColor(pl);
+            Assert.Equal(Color.Olive.ToArgb(), pl.PenColor.SystemColor.ToArgb());
+            pl.SetXProp(TemplateParams.XPROP_COLOR_IS_SET, "1");
+            p.MeasurementsColor = Color.Pink; p.SetColor(pl);
+            Assert.Equal(Color.Olive.ToArgb(), pl.PenColor.SystemColor.ToArgb());
+            var copy = new vdLine(d);
+            p.DefineColor(copy, pl);   // takes the ids of the source
+            Assert.Equal(Color.Pink.ToArgb(), copy.PenColor.SystemColor.ToArgb());
+            var dim = new vdDimension(d);
+            p.DefineColor(dim, TemplateColors.clrDimensionsColor, TemplateColors.clrNone);
+            Assert.True(new[] { dim.PenColor, dim.DimLineColor, dim.ExtLineColor, dim.TextColor }.All(c => c.SystemColor.ToArgb() == Color.Red.ToArgb()));
+            var circle = new vdCircle(d) { HatchProperties = new vdHatchProperties(VdConstFill.VdFillModeSolid) };
+            p.DefineColor(circle, TemplateColors.clrByLayer, TemplateColors.clrNone);
+            Assert.True(circle.PenColor.ByLayer); Assert.Null(circle.HatchProperties);
+            var blk = d.Blocks.Add("B"); var inner = new vdLine(d); blk.Entities.AddItem(inner);
+            p.DefineColor(new vdInsert(d) { Block = blk }, TemplateColors.clrThumbnailBackgroundFigures, TemplateColors.clrNone);
+            Assert.Equal(Color.Gray.ToArgb(), inner.PenColor.SystemColor.ToArgb());
+            var lr = d.Layers.Add("L");
+            p.DefineColor(lr, TemplateColors.clrByLayer, TemplateColors.clrNone);
+            Assert.Equal("", lr.GetXPropStr(TemplateParams.XPROP_PEN_COLOR_ID));
+            p.DefineColor(lr, TemplateColors.clrDimensionsColor, TemplateColors.clrNone);
+            Assert.Equal(Color.Red.ToArgb(), lr.PenColor.SystemColor.ToArgb());
+        }
+
+        [Fact]
+        public void TemplateTextHeightsFollowTheScaleAndChangesOfIt()
+        {
+            var d = Doc();
+            var p = new TemplateParams();   // text 1.5 → 0.15 in the drawing, arrows 3 → 0.3
+            var t = new vdText(d) { Height = 9 };
+            p.DefineTextHeight(t, 2);
+            Assert.Equal(0.075, t.Height);
+            var dim = new vdDimension(d);
+            p.DefineTextHeight(dim, 1);
+            Assert.Equal(0.15, dim.TextHeight); Assert.Equal(0.3, dim.ArrowSize);
+            var blk = d.Blocks.Add("B"); var inner = new vdMText(d); blk.Entities.AddItem(inner);
+            p.DefineTextHeight(new vdInsert(d) { Block = blk }, 0);   // no scale counts as 1
+            Assert.Equal(0.15, inner.Height);
+            var alc = new vdALCObject { ReferenceFigure = Rect10x5(d) };
+            alc.SetUnRegisterDocument(d); alc.SetParams(true);
+            p.DefineTextHeight(alc, 4);
+            Assert.Equal(4, alc.HeightScale);
+            Assert.True(alc.coEntities.Cast<vdText>().All(x => x.Height == 0.0375));
+            p.TextHeight = 3;
+            p.SetTextHeight(t);
+            var plain = new vdText(d) { Height = 9 };
+            p.SetTextHeight(plain);
+            Assert.Equal(0.15, t.Height); Assert.Equal(9, plain.Height);
+        }
+
         // ---- J26 comparison
         [Fact]
         public void FigIsSameMatchesWithinTheAccuracyAndCachesBlocks()
