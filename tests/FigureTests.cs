@@ -424,6 +424,101 @@ namespace valleNia.Tests
             Assert.Equal(0.15, t.Height); Assert.Equal(9, plain.Height);
         }
 
+        // ---- J28 custom line figures
+        class Rec : vdRender
+        {
+            public System.Collections.Generic.List<gPoints> Polys = new System.Collections.Generic.List<gPoints>();
+            public override void DrawSolidPolygon(vdFigure fig, gPoints pts, PolygonType type) { Polys.Add(pts); }
+        }
+        internal static string Pts(System.Collections.Generic.IEnumerable<gPoint> p)
+        {
+            return string.Join(" ", p.Select(v => Math.Round(v.x, 4) + "," + Math.Round(v.y, 4)));
+        }
+
+        [Fact]
+        public void CustomLinesDrawTheirOutlinesMoveAndRoundTrip()
+        {
+            var d = Doc();
+            var co = new vdcoLine();
+            co.SetUnRegisterDocument(d); co.InitializeProperties(); co.setDocumentDefaults();
+            co.StartPoint = new gPoint(0, 0); co.EndPoint = new gPoint(10, 0);
+            d.Model.Entities.AddItem(co);
+            var rec = new Rec();
+            co.Draw(rec);   // one closed strip between the offsets 0.05 and -0.5, filled
+            Assert.Equal("0,0.05 10,0.05 10,-0.5 0,-0.5", Pts(rec.Polys.Single().Distinct()));
+            Assert.Equal(-0.5, co.BoundingBox.Bottom, 9); Assert.Equal(0.05, co.BoundingBox.Top, 9);
+            var parts = co.Explode().Cast<vdLine>().ToArray();
+            Assert.Equal("0,0 10,0 0,0.05 10,0.05 0,-0.5 10,-0.5", Pts(parts.SelectMany(l => new[] { l.StartPoint, l.EndPoint })));
+            Assert.Equal(Color.Blue.ToArgb(), parts[1].PenColor.SystemColor.ToArgb());
+            co.MoveGripPointsAt(new VectorDraw.Generics.Int32Array { 1 }, 0, 5, 0);
+            co.MoveGripPointsAt(new VectorDraw.Generics.Int32Array { 0, 1 }, 1, 1, 0);
+            Assert.Equal("1,1 11,6", Pts(co.GetGripPoints()));
+            co.AlterDirection(1);
+            co.LinesDistance = "1,-2"; co.LinesColor = new vdColor(Color.Green); co.Update();
+            Assert.Equal(1 - 2 / Math.Sqrt(5), co.BoundingBox.Bottom, 9);   // offset 1 to the left of (11,6)→(1,1)
+            var t = new System.Data.DataTable();
+            t.Columns.Add("DRNGDoc", typeof(byte[])); t.Columns.Add("DRNGGID"); t.Columns.Add("DRNGOriginalPath");
+            var row = t.Rows.Add(null, Guid.NewGuid().ToString(), "");
+            vdDocumentExt.DocToDataRow(d, row);
+            var back = vdDocumentExt.DocFromDataRow(row).Model.Entities.OfType<vdcoLine>().Single();
+            Assert.Equal("11,6 1,1", Pts(back.GetGripPoints()));
+            Assert.Equal("1,-2", back.LinesDistance); Assert.Equal(Color.Green.ToArgb(), back.LinesColor.SystemColor.ToArgb());
+            // a polyline from the picked points; none picked: cancelled
+            foreach (var p in new[] { new gPoint(0, 0), new gPoint(5, 0), new gPoint(5, 5) }) d.InputPoints.Enqueue(p);
+            var cp = vdcoPolyline.CmdPolyline(d, "props");
+            Assert.Equal("0,0 5,0 5,5", Pts(cp.VertexList)); Assert.Equal("props", cp.PropObject);
+            Assert.Contains(cp, d.ActionLayout.Entities);
+            Assert.Null(vdcoPolyline.CmdPolyline(d, null));
+        }
+
+        [Fact]
+        public void OriginAxesAreArrowLinesWithTheirHeads()
+        {
+            var d = Doc();
+            Rect10x5(d);
+            d.DrawOriginAxes(Fake.Proj());   // origin (1,2); axes a fifth of the shorter side of the extents
+            d.DrawOriginAxes(Fake.Proj());   // drawn again: the old marker goes
+            var ins = d.Model.Entities.OfType<vdInsert>().Single();
+            Assert.Equal(new gPoint(1, 2), ins.InsertionPoint);
+            var axes = ins.Block.Entities.Cast<vdcoArrowLine>().ToArray();
+            Assert.Equal("1,2 2,2 1,2 1,3", Pts(axes.SelectMany(a => new[] { a.StartPoint, a.EndPoint })));
+            var rec = new Rec();
+            axes[0].Draw(rec);
+            Assert.Equal("2,2 1.9,2.025 1.9,1.975", Pts(rec.Polys.Single()));
+        }
+
+        // ---- J15 drawing editor form
+        class Frm : DrawingFrm
+        {
+            public bool Ok;
+            protected override bool DoChecks() { return Ok; }
+        }
+
+        [Fact]
+        public void DrawingFormStoresRelationshipsOnlyWhenChecksPass()
+        {
+            DevExpress.XtraEditors.XtraMessageBox.RecordOnly = true;
+            using (var f = new Frm())
+            {
+                var rels = new DocRelationships();
+                rels.Items.Add(new DocRelationship { MasterHandle = 5, DependantHandle = 7 });
+                rels.Items[0].Data[RelationshipDataCode.rdcRotation] = "a;b=c\nd";
+                rels.Store(f.vdDoc);
+                f.Show();
+                var rel = f.vdDocRelationships.Items.Single();
+                Assert.Equal(5ul, rel.MasterHandle); Assert.Equal(7ul, rel.DependantHandle);
+                Assert.Equal("a;b=c\nd", rel.Data[RelationshipDataCode.rdcRotation]);
+                f.vdDocRelationships.Items.Add(new DocRelationship { MasterHandle = 8, DependantHandle = 9 });
+                f.bbiSave__AndClose.PerformClick();
+                Assert.True(f.Visible); Assert.Equal(System.Windows.Forms.DialogResult.None, f.DialogResult);
+                Assert.Single(DocRelationships.Load(f.vdDoc).Items);
+                f.Ok = true;
+                f.bbiSave__AndClose.PerformClick();
+                Assert.False(f.Visible); Assert.Equal(System.Windows.Forms.DialogResult.OK, f.DialogResult);
+                Assert.Equal(new[] { 5ul, 8ul }, DocRelationships.Load(f.vdDoc).Items.Select(r => r.MasterHandle));
+            }
+        }
+
         // ---- J26 comparison
         [Fact]
         public void FigIsSameMatchesWithinTheAccuracyAndCachesBlocks()

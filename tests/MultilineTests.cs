@@ -25,10 +25,7 @@ namespace valleNia.Tests
         {
             return lr.GetReferenceObjects().Where(f => AlcMultiline.FigIsAux(f) && f.GetMsrmntXPropInt(F.amAuxFigType) == type).Cast<vdPolyline>().ToArray();
         }
-        static string Pts(vdPolyline pl)
-        {
-            return string.Join(" ", pl.VertexList.Select(v => Math.Round(v.x, 4) + "," + Math.Round(v.y, 4)));
-        }
+        static string Pts(vdPolyline pl) { return FigureTests.Pts(pl.VertexList); }
 
         [Fact]
         public void ExecuteDrawsTheBandOnItsSideAndAnArrowASegment()
