@@ -29,7 +29,9 @@ namespace valleNia
         public override vdRender.DrawStatus Draw(vdRender render)
         {
             vdRender.DrawStatus status = base.Draw(render);
-            if (status == vdRender.DrawStatus.Successed && PrepareBeforeDraw(render) == vdRender.DrawStatus.Successed)
+            // The head's pen is pushed only for a drawn line, so it is popped only then.
+            if (status != vdRender.DrawStatus.Successed) return status;
+            if (PrepareBeforeDraw(render) == vdRender.DrawStatus.Successed)
                 render.DrawSolidPolygon(this, GetArrowHead(), vdRender.PolygonType.Solid);
             AfterDraw(render);
             return status;

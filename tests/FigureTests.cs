@@ -483,8 +483,12 @@ namespace valleNia.Tests
             var axes = ins.Block.Entities.Cast<vdcoArrowLine>().ToArray();
             Assert.Equal("1,2 2,2 1,2 1,3", Pts(axes.SelectMany(a => new[] { a.StartPoint, a.EndPoint })));
             var rec = new Rec();
+            rec.PushPenstyle(Color.Red, 1, null);
             axes[0].Draw(rec);
             Assert.Equal("2,2 1.9,2.025 1.9,1.975", Pts(rec.Polys.Single()));
+            var pen = rec.PenStyle;
+            axes[0].Deleted = true; axes[0].Draw(rec);   // not drawn: the caller's pen stays
+            Assert.Same(pen, rec.PenStyle);
         }
 
         // ---- J15 drawing editor form
