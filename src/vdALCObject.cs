@@ -88,7 +88,8 @@ namespace valleNia
       int cntr = SegmentCounter;
       double height = (prms == null ? 1.0 : prms.duTextHeight) * HeightScale;
       vdCurve crv = ReferenceFigure as vdCurve;
-      vdEntities segs = crv is vdPolyline ? crv.Explode() : new vdEntities() { crv };
+      // A polyline or a rect is numbered side by side; any other curve is one segment.
+      vdEntities segs = crv is vdPolyline || crv is vdRect ? crv.Explode() : new vdEntities() { crv };
       foreach (vdCurve seg in (segs ?? new vdEntities()).OfType<vdCurve>())
       {
         double len = seg.Length();

@@ -263,6 +263,9 @@ namespace valleNia.Tests
             cntr = 0;
             Assert.Same(alc, pl.AttachCO2Fig(null, true, 1, 2, "", ref cntr, null));   // found again by its handle
             Assert.Equal(2, d.Model.Entities.Count);
+            var r = new vdRect(d, new gPoint(0, 0), 2, 1, 0); d.Model.Entities.AddItem(r);
+            r.AttachCO2Fig(null, false, 1, 0, "", ref cntr, Fake.Proj());
+            Assert.Equal(4, cntr);   // a length a side
         }
 
         [Fact]
