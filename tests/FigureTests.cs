@@ -126,6 +126,9 @@ namespace valleNia.Tests
             var r = pl.PolylineToRect();
             Assert.Equal(10, r.Width); Assert.Equal(5, Math.Abs(r.Height));
             Assert.Equal(50, r.Area());
+            var inner = Pl(d, true, 1, 1, 0, 2, 1, 0, 2, 2, 0);
+            Assert.True(inner.IsInside(pl) && pl.ContainsClosedPolyline(inner));
+            Assert.False(pl.IsInside(inner) || inner.ContainsClosedPolyline(pl));
             pl.VertexList[2].x = 11; pl.VertexList[3].x = 1;   // a parallelogram
             Assert.Null(pl.PolylineToRect());
             var c = Pl(d, false, 0, 0, 1, 10, 0, 1, 0, 0, 0);
@@ -226,6 +229,8 @@ namespace valleNia.Tests
             var ins = add(new vdInsert(d) { Block = blk, InsertionPoint = new gPoint(0, 0), Xscale = 1, Yscale = 1, Zscale = 1 });
             var hatch = add(new vdPolyhatch(d));
             var txt = add(new vdText(d) { TextString = "t", InsertionPoint = new gPoint(20, 20) });
+            add(new vdDimension(d) { DefPoint1 = new gPoint(1, 8), DefPoint2 = new gPoint(3, 8), LinePosition = new gPoint(2, 9) });
+            add(new vdDimension(d) { DefPoint1 = new gPoint(8, 8), DefPoint2 = new gPoint(12, 8), LinePosition = new gPoint(10, 9) });
             d.Model.Entities.TrimEntities(rect);
             Func<double, string> r = v => Math.Round(v, 6).ToString(System.Globalization.CultureInfo.InvariantCulture);
             Func<double, string> deg = a => r(Math.Round(Globals.RadiansToDegrees(a), 1));
@@ -233,7 +238,7 @@ namespace valleNia.Tests
                 f is vdLine ? "L" + r(((vdLine)f).StartPoint.x) + "," + r(((vdLine)f).StartPoint.y) + " " + r(((vdLine)f).EndPoint.x) + "," + r(((vdLine)f).EndPoint.y)
                 : f is vdArc ? "A" + deg(((vdArc)f).StartAngle) + "-" + deg(((vdArc)f).EndAngle)
                 : f is vdEllipse ? "E" + deg(((vdEllipse)f).StartAngle) + "-" + deg(((vdEllipse)f).EndAngle) : f.GetType().Name).OrderBy(x => x);
-            Assert.Equal(new[] { "A90-180", "A90-270", "E90-270", "L0,1 1,1", "L0,2 5,2", "L0,5 5,5", "L1,1 2,2", "L10,6 5,6", "L5,2 5,0", "L5,4 10,4", "L5,6 5,4", "vdRect", "vdText" }, live);
+            Assert.Equal(new[] { "A90-180", "A90-270", "E90-270", "L0,1 1,1", "L0,2 5,2", "L0,5 5,5", "L1,1 2,2", "L10,6 5,6", "L5,2 5,0", "L5,4 10,4", "L5,6 5,4", "vdDimension", "vdRect", "vdText" }, live);
             Assert.True(ins.Deleted && hatch.Deleted);
             Assert.False(txt.DoTrim2(rect));
             // an image keeps its pixels and is clipped: pixel y runs down from the top edge
