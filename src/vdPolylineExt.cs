@@ -360,7 +360,7 @@ namespace valleNia
         if (pl == null) return null;
         if (!pl.IsRect()) return null;
         // Width runs along the first side and height along the second. Height is negated when the
-        // first three points turn counter-clockwise (positive area).
+        // first three points turn clockwise (negative area), so the rect covers the polyline.
         double angle = pl.VertexList[0].GetAngle(pl.VertexList[1]);
         double width = pl.VertexList[0].Distance3D(pl.VertexList[1]);
         double height = pl.VertexList[1].Distance3D(pl.VertexList[2]);
@@ -369,7 +369,7 @@ namespace valleNia
         ptos.Add(pl.VertexList[1]);
         ptos.Add(pl.VertexList[2]);
         double area = ptos.Area();
-        if (area > 0)
+        if (area < 0)
           height *= -1;
 
         vdRect r = new vdRect(pl.Document, pl.VertexList[0], width, height, angle);

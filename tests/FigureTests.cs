@@ -124,8 +124,9 @@ namespace valleNia.Tests
             var d = Doc();
             var pl = Rect10x5(d);
             var r = pl.PolylineToRect();
-            Assert.Equal(10, r.Width); Assert.Equal(5, Math.Abs(r.Height));
+            Assert.Equal(10, r.Width); Assert.Equal(5, r.Height);
             Assert.Equal(50, r.Area());
+            Assert.Equal(new gPoint(10, 5), r.BoundingBox.Max);
             var inner = Pl(d, true, 1, 1, 0, 2, 1, 0, 2, 2, 0);
             Assert.True(inner.IsInside(pl) && pl.ContainsClosedPolyline(inner));
             Assert.False(pl.IsInside(inner) || inner.ContainsClosedPolyline(pl));
