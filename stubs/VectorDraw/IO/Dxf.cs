@@ -63,7 +63,18 @@ namespace vdDXF
         int mPos;
         vdDocument mDoc;
 
+        // A file that cannot be read reports the reason through the document's GenericError and gives false.
         public bool LoadDXF(vdDocument doc, string fileName)
+        {
+            try { return ReadDXF(doc, fileName); }
+            catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is UnauthorizedAccessException)
+            {
+                doc.RaiseGenericError("LoadDXF", ex.Message);
+                return false;
+            }
+        }
+
+        bool ReadDXF(vdDocument doc, string fileName)
         {
             mDoc = doc;
             mPairs = ReadPairs(fileName);
