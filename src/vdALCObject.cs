@@ -86,7 +86,8 @@ namespace valleNia
       if (ReferenceFigure == null) return;
       if (resetCounter) SegmentCounter = (int)ilLIB.s2d(ReferenceFigure.GetXPropStr("StartingCntr"));
       int cntr = SegmentCounter;
-      double height = (prms == null ? 1.0 : prms.duTextHeight) * HeightScale;
+      // As TemplateParams.SetTextHeight: template height / scale, a zero scale read as 1.
+      double height = Math.Round((prms == null ? 1.0 : prms.duTextHeight) / (numericExt.IsZero(HeightScale) ? 1.0 : HeightScale), 4);
       vdCurve crv = ReferenceFigure as vdCurve;
       // A polyline or a rect is numbered side by side; any other curve is one segment.
       vdEntities segs = crv is vdPolyline || crv is vdRect ? crv.Explode() : new vdEntities() { crv };

@@ -421,11 +421,13 @@ namespace valleNia.Tests
             var blk = d.Blocks.Add("B"); var inner = new vdMText(d); blk.Entities.AddItem(inner);
             p.DefineTextHeight(new vdInsert(d) { Block = blk }, 0);   // no scale counts as 1
             Assert.Equal(0.15, inner.Height);
-            var alc = new vdALCObject { ReferenceFigure = Rect10x5(d) };
+            var alc = new vdALCObject { ReferenceFigure = Rect10x5(d), prms = p };
             alc.SetUnRegisterDocument(d); alc.SetParams(true);
             p.DefineTextHeight(alc, 4);
             Assert.Equal(4, alc.HeightScale);
             Assert.True(alc.coEntities.Cast<vdText>().All(x => x.Height == 0.0375));
+            alc.Update();   // texts built again keep the rule
+            Assert.Equal(new[] { 0.0375 }, alc.coEntities.Cast<vdText>().Select(x => x.Height).Distinct());
             p.TextHeight = 3;
             p.SetTextHeight(t);
             var plain = new vdText(d) { Height = 9 };
