@@ -290,9 +290,8 @@ namespace valleNia
               // arc's bulge. The vertex itself is added with the offset, and a bulge depends only
               // on the arc's shape.
               gPoint sp = new gPoint(v.x, v.y, dist * Math.Tan(plSlope));
-              // Reads the next vertex, so the last vertex must not carry a bulge here or the index
-              // runs past the end.
-              Vertex v2 = pl.VertexList[cont + 1];
+              // The last vertex's arc is the closing side, which ends at vertex 0.
+              Vertex v2 = pl.VertexList[(cont + 1) % pl.VertexList.Count];
               double disv2 = v2.DistanceFromLine(sIni, sFin);
               Vertex sVert = new Vertex(v2.x, v2.y, disv2 * Math.Tan(plSlope));
               gPoint center; double radius, ang1, ang2;
@@ -309,6 +308,9 @@ namespace valleNia
                 gPoint tpC = ecs.Transform(cmedio);
                 gPoint tp2 = ecs.Transform(sVert.VertexPoint);
                 double angle = Globals.IncludedAngle(tp2, tpC, tp1);
+                // The angle at the centre is the minor one; a major arc (|bulge| > 1) sweeps the rest.
+                if (Math.Abs(v.Bulge) > 1)
+                  angle = 2 * Math.PI - angle;
                 double bulge = Globals.Arc2BulgeChord(cmedio, cmedio.Distance3D(sVert), sp.Distance3D(sVert), angle);
                 // A degenerate computation falls back to a half-circle bulge of 1.
                 if (double.IsNaN(bulge))

@@ -116,6 +116,8 @@ namespace valleNia.Tests
             // the arc tilts with the plane: the centre (5,5) rises 5, so the arc sweeps acos(1/3)
             Assert.Equal(Math.Tan(Math.Acos(1.0 / 3) / 4), s.VertexList[2].Bulge, 9);
             Assert.Contains(s, d.ActiveLayOut.Entities.Cast<vdFigure>());
+            // a closing arc ends at vertex 0; a major arc (bulge 2) stays major
+            Assert.Equal(2, Pl(d, true, 0, 0, 0, 10, 0, 0, 10, 10, 2).GetPolylineInSlope(0, 0, false).VertexList[2].Bulge, 9);
         }
 
         [Fact]
