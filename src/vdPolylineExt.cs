@@ -561,6 +561,9 @@ namespace valleNia
           pl.VertexList[n] = new Vertex(new gPoint(newVerts[n]));
           if (n < newVerts.Length - 1 && !numericExt.IsZero(newVertsBulges[n + 1]))
             pl.VertexList[n].Bulge = -newVertsBulges[n + 1];
+          // A closed polyline's closing side now starts at the last vertex.
+          else if (n == newVerts.Length - 1 && pl.Flag == VdConstPlineFlag.PlFlagCLOSE)
+            pl.VertexList[n].Bulge = -newVertsBulges[0];
         }
         pl.Update();
       }

@@ -143,6 +143,9 @@ namespace valleNia.Tests
             o.ReversePolylineVertexes();
             Assert.Equal(new double[] { 10, 5, 10, 0, 0, 0 }, o.VertexList.SelectMany(v => new[] { v.x, v.y }));
             Assert.Equal(new[] { 0, -0.5, 0 }, o.VertexList.Select(v => v.Bulge));
+            o.Flag = VdConstPlineFlag.PlFlagCLOSE; o.VertexList[2].Bulge = 1;   // closed: the closing arc is kept
+            o.ReversePolylineVertexes();
+            Assert.Equal(new[] { 0.5, 0, -1 }, o.VertexList.Select(v => v.Bulge));
         }
 
         // ---- J24 figures and XProperties
