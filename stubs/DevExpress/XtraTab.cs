@@ -12,8 +12,6 @@ namespace DevExpress.XtraTab
     /// </summary>
     public class XtraTabControl : TabControl
     {
-        XtraTabPage m_Prev;
-
         public XtraTabControl()
         {
             TabPages = new XtraTabPageCollection(this);
@@ -21,9 +19,6 @@ namespace DevExpress.XtraTab
 
         public new XtraTabPageCollection TabPages { get; }
         internal TabPageCollection Shown { get { return base.TabPages; } }
-
-        public event TabPageChangingEventHandler SelectedPageChanging;
-        public event TabPageChangedEventHandler SelectedPageChanged;
 
         /// <summary>
         /// Null clears the selection; a hidden page or one of another control is not selected.
@@ -51,28 +46,6 @@ namespace DevExpress.XtraTab
                 if (value >= 0 && value < TabPages.Count)
                     SelectedTabPage = TabPages[value];
             }
-        }
-
-        protected override void OnSelecting(TabControlCancelEventArgs e)
-        {
-            var h = SelectedPageChanging;
-            if (h != null)
-            {
-                var args = new TabPageChangingEventArgs(m_Prev, e.TabPage as XtraTabPage);
-                h(this, args);
-                e.Cancel = args.Cancel;
-            }
-            base.OnSelecting(e);
-        }
-
-        protected override void OnSelectedIndexChanged(EventArgs e)
-        {
-            base.OnSelectedIndexChanged(e);
-            XtraTabPage cur = SelectedTabPage, prev = m_Prev;
-            if (cur == prev)
-                return;
-            m_Prev = cur;
-            SelectedPageChanged?.Invoke(this, new TabPageChangedEventArgs(prev, cur));
         }
 
         // Shows or hides a page's tab; a hidden selected page hands the selection to its neighbour.
@@ -117,7 +90,6 @@ namespace DevExpress.XtraTab
         public int Count { get { return m_Pages.Count; } }
         public XtraTabPage this[int index] { get { return m_Pages[index]; } }
         public int IndexOf(XtraTabPage page) { return m_Pages.IndexOf(page); }
-        public bool Contains(XtraTabPage page) { return m_Pages.Contains(page); }
 
         public XtraTabPage Add(XtraTabPage page)
         {
@@ -164,23 +136,11 @@ namespace DevExpress.XtraTab
         }
     }
 
-    public delegate void TabPageChangedEventHandler(object sender, TabPageChangedEventArgs e);
-    public delegate void TabPageChangingEventHandler(object sender, TabPageChangingEventArgs e);
-
     public class TabPageChangedEventArgs : EventArgs
     {
-        public TabPageChangedEventArgs(XtraTabPage prevPage, XtraTabPage page)
-        {
-            PrevPage = prevPage;
-            Page = page;
-        }
-        public XtraTabPage PrevPage { get; }
-        public XtraTabPage Page { get; }
     }
 
     public class TabPageChangingEventArgs : TabPageChangedEventArgs
     {
-        public TabPageChangingEventArgs(XtraTabPage prevPage, XtraTabPage page) : base(prevPage, page) { }
-        public bool Cancel { get; set; }
     }
 }
