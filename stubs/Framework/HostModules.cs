@@ -86,12 +86,10 @@ namespace exnMdbHost
 namespace exnMdbHost.Properties
 {
     /// <summary>
-    /// The module's services spec (it has no application-management service of its own).
+    /// The module's settings: src/IMainFrm.cs names the namespace, nothing reads them.
     /// </summary>
     public static class Settings
     {
-        public const string ServicesSpec = "ProjectsHostServices=exnMdbHost.exnMdbProjectsHostServices;" +
-            "LibHostServices=exnMdbHost.exnMdbLibHostServices;AppMngmntHostServices=exnHost.exnApplicationManagementHostServices";
     }
 }
 

@@ -14,17 +14,14 @@ namespace HostServices
     /// <summary>
     /// A datastore: the SQLite file it names and the services spec, ";"-separated tokens
     /// "TypeName=Module.Class" for TypeName ProjectsHostServices, LibHostServices and
-    /// AppMngmntHostServices (see DefaultServicesSpec).
+    /// AppMngmntHostServices (see Program.ServicesSpec in src/Program.cs).
     /// </summary>
     public class DatastoreSpec
     {
-        public const string DefaultServicesSpec = "ProjectsHostServices=exnHost.exnProjectsHostServices;" +
-            "LibHostServices=exnHost.valleNiaHostServices;AppMngmntHostServices=exnHost.exnApplicationManagementHostServices";
-
-        public DatastoreSpec(string fileName, string servicesSpec = null)
+        public DatastoreSpec(string fileName, string servicesSpec)
         {
             FileName = fileName;
-            ServicesSpec = servicesSpec ?? DefaultServicesSpec;
+            ServicesSpec = servicesSpec;
         }
         public string FileName { get; set; }
         public string ServicesSpec { get; set; }
