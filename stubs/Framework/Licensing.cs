@@ -1,9 +1,4 @@
 // Stand-in for the maker's Licensing and ampLicensing libraries: it always refuses (no licence is active, no feature is supported), written from src/'s callers.
-using System;
-using System.Globalization;
-using System.IO;
-using ILStandardLIB;
-
 namespace Licensing
 {
     /// <summary>
@@ -25,47 +20,26 @@ namespace Licensing
 
     public class ProductInfo
     {
-        public string SerialNumber { get; set; }
-        public ServerMachineLicensing ServerMachineLicensing { get; set; }
+        public string SerialNumber { get; }
+        public ServerMachineLicensing ServerMachineLicensing { get; }
     }
 
     /// <summary>
-    /// A licence held on a server machine through a lock file.
+    /// A licence held on a server machine through a lock file; there is none (PrdctInfo is null).
     /// </summary>
     public class ServerMachineLicensing
     {
-        public string LockFileName { get; set; }
-        public bool IsLockFileActive() { return File.Exists(LockFileName); }
-        public void RemoveLockFile() { if (File.Exists(LockFileName)) File.Delete(LockFileName); }
+        public bool IsLockFileActive() { return false; }
+        public void RemoveLockFile() { }
     }
 
     /// <summary>
-    /// Usage log: one line per call appended to LogFileName.
+    /// Usage log: its only caller passes PrdctInfo's serial number, and there is no PrdctInfo, so nothing is logged.
     /// </summary>
     public static class ampLicensing
     {
-        static string m_LogFileName;
-
-        public static string LogFileName
-        {
-            get
-            {
-                return m_LogFileName ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                    ilStandardLIB.ApplicationName, "amp.log");
-            }
-            set { m_LogFileName = value; }
-        }
-
-        /// <summary>
-        /// Appends "time;code;serial number" (and ";machine;user" when withMachine).
-        /// </summary>
         public static void StoreLog(string code, string serialNumber, bool withMachine)
         {
-            string line = DateTime.Now.ToString("s", CultureInfo.InvariantCulture) + ";" + code + ";" + serialNumber;
-            if (withMachine) line += ";" + Environment.MachineName + ";" + Environment.UserName;
-            string dir = Path.GetDirectoryName(LogFileName);
-            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            File.AppendAllText(LogFileName, line + Environment.NewLine);
         }
     }
 }

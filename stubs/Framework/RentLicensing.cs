@@ -1,6 +1,4 @@
 // Stand-in for the maker's RentLicensing library: there is never a rent licence, written from src/'s callers.
-using System;
-
 namespace RentLicensing
 {
     public class RentStandalone
@@ -17,9 +15,7 @@ namespace RentLicensing
             return null;
         }
 
-        public DateTime LastAlive { get; private set; }
-        public bool Released { get; private set; }
-        public void AppIsAlive() { LastAlive = DateTime.Now; }
-        public void ReleaseLicense() { Released = true; }
+        public void AppIsAlive() { }
+        public void ReleaseLicense() { }
     }
 }
