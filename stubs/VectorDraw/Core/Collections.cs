@@ -70,12 +70,6 @@ namespace VectorDraw.Professional.vdCollections
         }
         public Box GetBoundingBox(bool visibleOnly) { return GetBoundingBox(visibleOnly, true); }
         public Box GetBoundingBox() { return GetBoundingBox(false, true); }
-
-        public vdFigure FindFromHandle(ulong handle)
-        {
-            foreach (vdFigure f in this) if (f.HandleId == handle) return f;
-            return null;
-        }
     }
 
     public partial class vdCurves : List<vdCurve>
@@ -83,9 +77,7 @@ namespace VectorDraw.Professional.vdCollections
         public vdCurves() { }
         public vdCurves(IEnumerable<vdCurve> items) : base(items) { }
         public void AddItem(vdCurve c) { Add(c); }
-        public void RemoveAll() { Clear(); }
         public IEnumerable<vdCurve> Items { get { return this; } }
-        public double Length() { double l = 0; foreach (vdCurve c in this) l += c.Length(); return l; }
     }
 
     /// <summary>A named selection of figures.</summary>
@@ -160,9 +152,6 @@ namespace VectorDraw.Professional.vdCollections
             base.Add(item);
             return true;
         }
-        public bool RemoveItem(T item) { return Remove(item); }
-        public void RemoveAll() { Clear(); }
-        public T FindFromHandle(ulong h) { foreach (T t in this) if (t.HandleId == h) return t; return null; }
     }
 
     public partial class vdLayers : vdTableCollection<vdLayer> { }
@@ -230,7 +219,6 @@ namespace VectorDraw.Professional.vdCollections
             return s;
         }
         public bool AddItem(vdSelection s) { if (s == null || Contains(s)) return false; s.SetUnRegisterDocument(Document); base.Add(s); return true; }
-        public bool RemoveItem(vdSelection s) { return Remove(s); }
     }
 
     /// <summary>A flat list of document objects.</summary>

@@ -26,21 +26,15 @@ namespace VectorDraw.Generics
     {
         public vdArray() { }
         public void AddItem(T item) { Add(item); }
-        public void RemoveItem(T item) { Remove(item); }
-        public void RemoveAll() { Clear(); }
     }
 
     public partial class Int32Array : List<int>
     {
         public Int32Array() { }
         public void AddItem(int i) { Add(i); }
-        public void RemoveAll() { Clear(); }
     }
 
     public partial class DoubleArray : List<double>
     {
-        public DoubleArray() { }
-        public void AddItem(double d) { Add(d); }
-        public void RemoveAll() { Clear(); }
     }
 }

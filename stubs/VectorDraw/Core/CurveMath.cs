@@ -104,7 +104,6 @@ namespace VectorDraw.Geometry
             }
             A = new gPoint(a); B = new gPoint(b);
         }
-        public Seg Reversed() { return new Seg(B, A, -Bulge); }
     }
 
     /// <summary>Plain curve arithmetic on lists of bulge segments.</summary>

@@ -121,7 +121,6 @@ namespace VectorDraw.Professional.vdFigures
     public partial class vdAttribDef : vdText
     {
         public string TagString { get; set; }
-        public string PromptString { get; set; }
         public string ValueString { get { return TextString; } set { TextString = value; } }
         public vdAttribDef() { }
         public vdAttribDef(vdDocument doc) : base(doc) { }
@@ -314,10 +313,8 @@ namespace VectorDraw.Professional.vdFigures
     {
         public gPoints VertexList { get; set; }
         public vdMText LeaderMText { get; set; }
-        public double ArrowSize { get; set; }
-        public vdDimstyle Style { get; set; }
 
-        public vdLeader() { VertexList = new gPoints(); ArrowSize = 0.18; }
+        public vdLeader() { VertexList = new gPoints(); }
         public vdLeader(vdDocument doc) : this() { SetUnRegisterDocument(doc); setDocumentDefaults(); }
 
         public override gPoints GetOutlinePoints()
@@ -572,23 +569,6 @@ namespace VectorDraw.Professional.vdFigures
             gPoints p = new gPoints();
             foreach (vdCurves cs in PolyCurves) foreach (vdCurve c in cs) p.AddRange(c.GetOutlinePoints());
             return p;
-        }
-        /// <summary>Area of the outer loop less the others (loops taken as closed).</summary>
-        public double Area()
-        {
-            List<double> a = new List<double>();
-            foreach (vdCurves cs in PolyCurves)
-            {
-                List<Seg> segs = new List<Seg>();
-                foreach (vdCurve c in cs) segs.AddRange(c.GetSegments());
-                if (segs.Count > 0 && !segs[0].A.AreEqual(segs[segs.Count - 1].B, 1e-9)) segs.Add(new Seg(segs[segs.Count - 1].B, segs[0].A, 0));
-                a.Add(Math.Abs(CurveMath.SignedArea(segs)));
-            }
-            if (a.Count == 0) return 0;
-            a.Sort();
-            double r = a[a.Count - 1];
-            for (int i = 0; i < a.Count - 1; i++) r -= a[i];
-            return r;
         }
         public override void Transformby(Matrix mat)
         {

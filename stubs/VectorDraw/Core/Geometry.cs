@@ -16,7 +16,6 @@ namespace VectorDraw.Geometry
         public gPoint(gPoint p) { if (p != null) { x = p.x; y = p.y; z = p.z; } }
 
         public void CopyFrom(gPoint p) { x = p.x; y = p.y; z = p.z; }
-        public gPoint Clone() { return new gPoint(x, y, z); }
         public gPoint AsgPoint() { return new gPoint(x, y, z); }
         public double Distance2D(gPoint p) { return Math.Sqrt((x - p.x) * (x - p.x) + (y - p.y) * (y - p.y)); }
         public double Distance3D(gPoint p) { return Math.Sqrt((x - p.x) * (x - p.x) + (y - p.y) * (y - p.y) + (z - p.z) * (z - p.z)); }
@@ -31,7 +30,6 @@ namespace VectorDraw.Geometry
             x = from.x + d.x * dist; y = from.y + d.y * dist; z = from.z + d.z * dist;
         }
         public bool AreEqual(gPoint p, double eq) { return p != null && Math.Abs(x - p.x) <= eq && Math.Abs(y - p.y) <= eq && Math.Abs(z - p.z) <= eq; }
-        public bool AreEqual(gPoint p) { return AreEqual(p, Globals.DefaultPointEquality); }
         public double DistanceFromLine(gPoint a, gPoint b)
         {
             double len = a.Distance2D(b);
@@ -42,7 +40,6 @@ namespace VectorDraw.Geometry
         public static gPoint operator +(gPoint a, gPoint b) { return new gPoint(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static gPoint operator -(gPoint a, gPoint b) { return new gPoint(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static gPoint operator *(gPoint a, double d) { return new gPoint(a.x * d, a.y * d, a.z * d); }
-        public static gPoint operator /(gPoint a, double d) { return new gPoint(a.x / d, a.y / d, a.z / d); }
         public static bool operator ==(gPoint a, gPoint b)
         {
             if (ReferenceEquals(a, b)) return true;
@@ -131,7 +128,6 @@ namespace VectorDraw.Geometry
         {
             foreach (gPoint p in this) { p.x *= sx; p.y *= sy; p.z *= sz; }
         }
-        public gPoints Clone() { return new gPoints(this); }
     }
 
     public partial class Vertex : gPoint
@@ -292,11 +288,6 @@ namespace VectorDraw.Geometry
             double c = Math.Cos(ang), s = Math.Sin(ang);
             t[0, 0] = c; t[0, 1] = -s; t[1, 0] = s; t[1, 1] = c; Multiply(t);
         }
-        /// <summary>Rotates about the z axis through the point.</summary>
-        public void RotateZMatrix(gPoint center, double ang)
-        {
-            TranslateMatrix(-center.x, -center.y, -center.z); RotateZMatrix(ang); TranslateMatrix(center.x, center.y, center.z);
-        }
         public void ApplyWCS2ECS(Vector normal)
         {
             Matrix e = ECSFromNormal(normal);
@@ -339,12 +330,6 @@ namespace VectorDraw.Geometry
         {
             if (pts == null) return;
             for (int i = 0; i < pts.Count; i++) pts[i] = (Vertex)Transform(pts[i]);
-        }
-        public Vector TransformVector(Vector v)
-        {
-            return new Vector(this[0, 0] * v.x + this[0, 1] * v.y + this[0, 2] * v.z,
-                this[1, 0] * v.x + this[1, 1] * v.y + this[1, 2] * v.z,
-                this[2, 0] * v.x + this[2, 1] * v.y + this[2, 2] * v.z);
         }
         public double Determinant2D() { return this[0, 0] * this[1, 1] - this[0, 1] * this[1, 0]; }
         /// <summary>Uniform scale factor of the XY part (square root of the determinant).</summary>
@@ -456,6 +441,5 @@ namespace VectorDraw.Geometry
         public ByteArray() { Bytes = new byte[0]; }
         public ByteArray(byte[] bytes) { Bytes = bytes ?? new byte[0]; }
         public int Length { get { return Bytes.Length; } }
-        public byte[] ToArray() { return Bytes; }
     }
 }

@@ -288,7 +288,6 @@ namespace VectorDraw.Professional.vdObjects
             mRecords.Add(new KeyValuePair<object, string>(obj, name));
             if (mRecords.Count > 1000) mRecords.RemoveAt(0);
         }
-        public void Clear() { mRecords.Clear(); }
     }
 
     /// <summary>Nested push/pop of one document setting.</summary>
@@ -310,6 +309,5 @@ namespace VectorDraw.Professional.vdObjects
         public vdActivator() { Types = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase); }
         public void AddType(Type t) { if (t != null) { Types[t.FullName] = t; Types[t.Name] = t; } }
         public Type FindType(string name) { Type t; return name != null && Types.TryGetValue(name, out t) ? t : null; }
-        public object CreateInstance(string name) { Type t = FindType(name); return t == null ? null : System.Activator.CreateInstance(t); }
     }
 }

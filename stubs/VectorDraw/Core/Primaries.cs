@@ -35,8 +35,6 @@ namespace VectorDraw.Professional.vdPrimaries
         public VisibilityEnum visibility { get; set; }
         public bool HighLight { get; set; }
         public bool ShowGrips { get; set; }
-        public string Label { get; set; }
-        public string ToolTip { get; set; }
         public Vector ExtrusionVector { get; set; }
         /// <summary>Object (entity) coordinate system to world; identity for figures in the XY plane.</summary>
         public virtual Matrix ECSMatrix { get { return Matrix.ECSFromNormal(ExtrusionVector); } }
@@ -239,7 +237,6 @@ namespace VectorDraw.Professional.vdPrimaries
         string mXrefPath;
 
         public gPoint Origin { get; set; }
-        public string Description { get; set; }
         public vdEntities Entities
         {
             get { if (mEntities == null) mEntities = new vdEntities(); if (mEntities.Document == null) mEntities.Document = Document; return mEntities; }
@@ -328,7 +325,6 @@ namespace VectorDraw.Professional.vdPrimaries
     public partial class vdTextExtra
     {
         public bool Bold { get; set; }
-        public bool Italic { get; set; }
     }
 
     public partial class vdDimstyle : vdTableObject
@@ -354,7 +350,6 @@ namespace VectorDraw.Professional.vdPrimaries
 
     public partial class vdLineType : vdTableObject
     {
-        public string Description { get; set; }
         /// <summary>Dash pattern: positive dash, negative gap.</summary>
         public DoubleArray Segments { get; set; }
         public vdLineType() { Segments = new DoubleArray(); }

@@ -120,15 +120,11 @@ namespace vdControls
         public int HistoryLines { get; set; }
         public uint PropertyGridWidth { get; set; }
 
-        readonly bool[] mStyles = { true, true, true, true, true, true, true, true };
-
-        // Shows or hides a part of the frame (the frame has a status bar; the other parts are only flags).
+        // Shows or hides a part of the frame (the frame has only a status bar).
         public void SetLayoutStyle(LayoutStyle style, bool visible)
         {
-            mStyles[(int)style] = visible;
             if (style == LayoutStyle.StatusBar) mStatus.Visible = visible;
         }
-        public bool GetLayoutStyle(LayoutStyle style) { return mStyles[(int)style]; }
     }
 }
 

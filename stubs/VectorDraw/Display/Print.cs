@@ -44,8 +44,6 @@ namespace VectorDraw.Professional.vdObjects
         // Paper size in hundredths of an inch (A4 portrait unless set).
         public Size PaperSize { get; set; }
         public vdRender.ColorDisplay ColorPalette { get; set; }
-        // Paper hundredths of an inch per drawing unit.
-        public double Scale { get { return mScale; } set { mScale = value; mFit = false; } }
 
         public void SetUnRegisterDocument(vdDocument doc)
         {
