@@ -574,12 +574,14 @@ namespace valleNia {
 			if(((vdFigure)rect).BoundingBox.PointInBox(new gPoint(arc.Center.Polar(arc.StartAngle, arc.Radius)))) lst.Add(arc.StartAngle);
 			if(((vdFigure)rect).BoundingBox.PointInBox(new gPoint(arc.Center.Polar(arc.EndAngle, arc.Radius)))) lst.Add(arc.EndAngle);
 			for(int i = 0; i < pts.Count; i++) lst.Add(new Vector(arc.Center, pts[i]).Angle2DDirection());
-			lst.Sort();
-			// Each span between neighbouring sorted angles is tested at its midpoint. Only spans
+			lst.Sort((a, b) => Globals.FixAngle(a - arc.StartAngle).CompareTo(Globals.FixAngle(b - arc.StartAngle)));
+			// Each non-empty span between neighbouring angles along the arc is tested at its midpoint. Only spans
 			// whose midpoint lies inside the rectangle's box are kept as new arcs, and the
 			// original arc is then marked deleted.
 			for(int i = 0; i < lst.Count - 1; i++) {
-				gPoint tst = arc.Center.Polar(lst[i] + (lst[i + 1] - lst[i]) / 2, arc.Radius);
+				double sweep = Globals.FixAngle(lst[i + 1] - lst[i]);
+				if(sweep.IsZero()) continue;
+				gPoint tst = arc.Center.Polar(lst[i] + sweep / 2, arc.Radius);
 				if(((vdFigure)rect).BoundingBox.PointInBox(tst)) 
 					arc.AddArc(lst[i], lst[i + 1]);
 			}

@@ -222,6 +222,8 @@ namespace valleNia.Tests
             add(new vdLine(d, new gPoint(1, 1), new gPoint(2, 2)));
             add(new vdCircle(d, new gPoint(10, 5), 2));
             add(new vdArc(d, new gPoint(10, 5), 2, 0, Math.PI));
+            add(new vdArc(d, new gPoint(0, 5), 3, Globals.DegreesToRadians(300), Globals.DegreesToRadians(120)));   // through 0°
+            Pl(d, false, -5, 2, 0, 0, 2, 1, 0, 8, 0);   // its half circle touches the rect at both ends
             add(new vdEllipse(d) { Center = new gPoint(10, 5), MajorLength = 4, MinorLength = 2 });
             Pl(d, false, -5, 2, 0, 5, 2, 0, 5, -5, 0);
             add(new vdRect(d, new gPoint(5, 4), 10, 2, 0));
@@ -239,7 +241,7 @@ namespace valleNia.Tests
                 f is vdLine ? "L" + r(((vdLine)f).StartPoint.x) + "," + r(((vdLine)f).StartPoint.y) + " " + r(((vdLine)f).EndPoint.x) + "," + r(((vdLine)f).EndPoint.y)
                 : f is vdArc ? "A" + deg(((vdArc)f).StartAngle) + "-" + deg(((vdArc)f).EndAngle)
                 : f is vdEllipse ? "E" + deg(((vdEllipse)f).StartAngle) + "-" + deg(((vdEllipse)f).EndAngle) : f.GetType().Name).OrderBy(x => x);
-            Assert.Equal(new[] { "A90-180", "A90-270", "E90-270", "L0,1 1,1", "L0,2 5,2", "L0,5 5,5", "L1,1 2,2", "L10,6 5,6", "L5,2 5,0", "L5,4 10,4", "L5,6 5,4", "vdDimension", "vdRect", "vdText" }, live);
+            Assert.Equal(new[] { "A270-90", "A300-90", "A90-180", "A90-270", "E90-270", "L0,1 1,1", "L0,2 5,2", "L0,5 5,5", "L1,1 2,2", "L10,6 5,6", "L5,2 5,0", "L5,4 10,4", "L5,6 5,4", "vdDimension", "vdRect", "vdText" }, live);
             Assert.True(ins.Deleted && hatch.Deleted);
             Assert.False(txt.DoTrim2(rect));
             // an image keeps its pixels and is clipped: pixel y runs down from the top edge
