@@ -1204,8 +1204,7 @@ namespace valleNia
                 {
                     foreach (vdDocument xDoc in doc.ExternalReferences)
                     {
-                        foreach (vdLayer lr in xDoc.Layers) xDoc.SetLayersVisibility(layersToShow, false);
-                        xDoc.SetLayersVisibility(layersToShow, false);
+                        xDoc.SetLayersVisibility(layersToShow, false, setLrVisFunc, skipMsrmntLayers);
                     }
                 }
             }

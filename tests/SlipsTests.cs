@@ -55,7 +55,8 @@ namespace valleNia.Tests
             finally { File.Delete(file); }
         }
 
-        // #9: a sheet without main drawing keeps its measurement layers as they are when asked to skip them.
+        // #9: a sheet without main drawing keeps its measurement layers as they are when asked to skip them;
+        // so does its xref, whose layers go once each through the caller's function (issue 12.5).
         [Fact]
         public void SetLayersVisibilitySkipsMeasurementLayersWithoutMainDrawing()
         {
@@ -66,6 +67,19 @@ namespace valleNia.Tests
             Assert.False(shown.IsFrozen());
             Assert.True(hidden.IsFrozen());
             Assert.False(msrmnt.IsFrozen());
+            string file = SlipDocs.Temp(".vdml");
+            try
+            {
+                vdDocument x = new vdDocument();
+                x.GetLayer("XA"); x.GetLayer("XM").SetXProp("MSRMNTGID", Guid.NewGuid().ToString());
+                Assert.True(x.SaveAs(file));
+                doc.AddExternalReference("xref", file);
+                var seen = new List<string>();
+                doc.SetLayersVisibility("XA", setLrVisFunc: (lr, show) => seen.Add(lr.Name + show), skipMsrmntLayers: true);
+                Assert.Single(seen, "XATrue");
+                Assert.False(doc.ExternalReferences[0].Layers.FindName("XM").IsFrozen());
+            }
+            finally { File.Delete(file); }
         }
     }
 
