@@ -51,8 +51,8 @@ namespace valleNia
         }
 
         /// <summary>
-        /// Adds a button for each bar item (those already there are kept) and captions them from the
-        /// program's resource.
+        /// Adds a button (a drop-down for the sub-menus) for each bar item (those already there are
+        /// kept) and captions them from the program's resource.
         /// </summary>
         public new void PrepareControls(BarManager bm, ResourceManager RsrcManager = null, string rsrcAuxContainers = null,
                                         bool loadLargeImages = false)
@@ -60,7 +60,8 @@ namespace valleNia
             foreach (BarMngrItem item in Enum.GetValues(typeof(BarMngrItem)))
                 if (item != BarMngrItem.bbiNone && bm.GetItem(item) == null)
                 {
-                    BarButtonExn btn = new BarButtonExn() { Item = item };
+                    BarItem btn = item == BarMngrItem.bbiSubMeasurements || item == BarMngrItem.bbiSubStrcrlElmnt
+                        ? new BarSubItem() { Name = item.ToString() } : new BarButtonExn() { Item = item };
                     bm.Items.Add(btn);
                     m_BarItems.Add(btn);
                 }

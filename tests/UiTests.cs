@@ -307,12 +307,9 @@ namespace valleNia.Tests
         public void GetDataHandlerRunsWhenTheDropDownOpens() => OnMain(frm =>
         {
             frm.Show();
-            frm.BarItems.Remove(BarMngr.GetItem(BarMngrItem.bbiFolderDrawing));
-            var sub = new BarSubItem() { Name = "bbiFolderDrawing" };
-            frm.BarManager.Items.Add(sub);
-            frm.BarItems.Add(sub);
+            var sub = BarMngr.GetItem(BarMngrItem.bbiSubMeasurements);
             int n = 0;
-            BarMngr.SetBarItemGetData(BarMngrItem.bbiFolderDrawing, (s, e) => n++);
+            BarMngr.SetBarItemGetData(BarMngrItem.bbiSubMeasurements, (s, e) => n++);
             BarMngr.SetBarItemGetData(BarMngrItem.bbiUndo, (s, e) => n += 100);   // a button has no drop-down
             var dd = frm.BarManager.Bars[0].Strip.Items.OfType<ToolStripDropDownButton>().Single(v => v.Tag == sub);
             dd.ShowDropDown();
@@ -327,8 +324,7 @@ namespace valleNia.Tests
             try
             {
                 BarManager bm = frm.BarManager;
-                var sub = new BarSubItem();
-                bm.Items.Add(sub);
+                var sub = (BarSubItem)BarMngr.GetItem(BarMngrItem.bbiSubStrcrlElmnt);
                 var cat = new BarManagerCategory("docs");
                 int clicks = 0;
                 ItemClickEventHandler h = (s, e) => clicks++;
