@@ -488,16 +488,17 @@ public class DocumentFilesTests : IDisposable
     [Fact]
     public void GetRegionTrimsACopy()
     {
-        var src = NewDoc();
+        var src = valleNiaExt.LoadDocument(null, Png("p.png", 40, 25, Color.Blue), 0);   // an image that covers the box is kept
         Line(src, 1, 1, 2, 2);
         Line(src, -5, 5, 20, 5);
         Line(src, 50, 50, 60, 60);
-        var reg = src.GetRegion(Bx(0, 0, 10, 10));
-        Assert.Equal(3, src.Model.Entities.Count);
-        var kept = reg.Model.Entities.Where(f => !f.Deleted).OrderBy(f => f.BoundingBox.Width).ToList();
-        Assert.Equal(2, kept.Count);
+        var reg = src.GetRegion(Bx(0.5, 0.5, 10.5, 10.5));
+        Assert.Equal(4, src.Model.Entities.Count);
+        var kept = reg.Model.Entities.Where(f => !f.Deleted).OrderBy(f => f.BoundingBox.Top).ToList();
+        Assert.Equal(3, kept.Count);
         Box(kept[0].BoundingBox, 1, 1, 2, 2);
-        Box(kept[1].BoundingBox, 0, 5, 10, 5);
+        Box(kept[1].BoundingBox, 0.5, 5, 10.5, 5);
+        Box(Assert.IsType<vdImage>(kept[2]).BoundingBox, 0.5, 0.5, 10.5, 10.5);
     }
 
     [Fact]

@@ -320,6 +320,9 @@ namespace valleNia.Tests
             lr.Lock = true;
             l.Delete();
             Assert.True(l.Deleted && lr.Lock);
+            // only figures wholly inside the view (800 x 600 pixels, 100 units high, centred on 0,0) count
+            Assert.True(new vdLine(d, new gPoint(0, 0), new gPoint(3, 4)).InVisibleArea());
+            Assert.False(new vdLine(d, new gPoint(-500, -500), new gPoint(500, 500)).InVisibleArea());
             // a picked point: read from the input, its helper figure removed
             d.InputPoints.Enqueue(new gPoint(3, 4));
             Assert.Equal(new gPoint(3, 4), d.GetTempPoint("pick"));

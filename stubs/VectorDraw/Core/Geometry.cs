@@ -229,10 +229,10 @@ namespace VectorDraw.Geometry
             double e = Globals.DefaultPointEquality;
             return !IsEmpty && p.x >= Left - e && p.x <= Right + e && p.y >= Bottom - e && p.y <= Top + e;
         }
-        /// <summary>True when the given box lies wholly inside this one.</summary>
+        /// <summary>True when this box lies wholly inside the given one.</summary>
         public bool BoxInBox(Box b)
         {
-            return !IsEmpty && b != null && !b.IsEmpty && PointInBox(b.Min) && PointInBox(b.Max);
+            return !IsEmpty && b != null && !b.IsEmpty && b.PointInBox(Min) && b.PointInBox(Max);
         }
         public bool BoxIntersects(Box b)
         {

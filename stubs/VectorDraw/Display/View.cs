@@ -345,7 +345,7 @@ namespace VectorDraw.Render
         {
             Box fb = f.BoundingBox;
             if (fb == null || fb.IsEmpty) return false;
-            if (wholeInside) return bx.BoxInBox(fb);
+            if (wholeInside) return fb.BoxInBox(bx);
             if (!bx.BoxIntersects(fb)) return false;
             if (f is vdText || f is vdMText || f is vdImage || f is vdPoint) return true;
             IvdHatchFigure h = f as IvdHatchFigure;
