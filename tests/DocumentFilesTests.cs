@@ -483,6 +483,8 @@ public class DocumentFilesTests : IDisposable
         Line(into, 0, 0, 1, 0);
         Assert.Same(into, src.DuplicateDocument(into));
         Assert.Equal(5, Len(into), 9);
+        // a sheet's xref comes along, its image not copied into it twice
+        Assert.NotNull(RasterSheet(Png("p.png", 4, 2, Color.Red)).DuplicateDocument().GetImageDrawing());
     }
 
     [Fact]
@@ -548,13 +550,11 @@ public class DocumentFilesTests : IDisposable
         Assert.Equal(bk, doc.Palette.Background);
     }
 
-    internal static vdDocument RasterSheet(vdDocument img)
+    // A sheet whose main drawing is the image file, attached as an xref.
+    internal static vdDocument RasterSheet(string png)
     {
         var sheet = NewDoc();
-        var blk = sheet.Blocks.Add("DRNG");
-        blk.SetXProp("XRefIsMain", "1");
-        blk.ExternalReference = img;
-        foreach (vdFigure f in img.Model.Entities) blk.Entities.AddItem(sheet.ImportFigure(f));
+        sheet.AddExternalReference("DRNG", png).SetXProp("XRefIsMain", "1");
         sheet.AddInsert("DRNG", new gPoint());
         return sheet;
     }
@@ -564,7 +564,7 @@ public class DocumentFilesTests : IDisposable
     {
         var doc = NewDoc();
         Assert.Null(doc.GetRegionImageFromImage(NewDoc(), "I", Bx(0, 0, 1, 1)));
-        var sheet = RasterSheet(valleNiaExt.LoadDocument(null, Png("p.png", 100, 50, Color.Blue), 0));
+        var sheet = RasterSheet(Png("p.png", 100, 50, Color.Blue));
         var img = doc.GetRegionImageFromImage(sheet, "I", Bx(10, 10, 30, 20));
         Assert.Same(img, Assert.Single(doc.Model.Entities));
         Box(img.BoundingBox, 10, 10, 30, 20);

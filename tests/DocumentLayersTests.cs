@@ -215,21 +215,19 @@ public class DocumentLayersTests
         Col(Color.Gray, x.Layers.FindName("L").PenColor.SystemColor);
         Assert.Equal(Color.White, doc.Palette.Background);
         // a raster sheet: dark pixels turn black and light ones white
-        var img = NewDoc();
+        string png = SlipDocs.Temp(".png");
         using (var bmp = new Bitmap(4, 2))
         {
             using (var g = Graphics.FromImage(bmp)) g.Clear(Color.FromArgb(100, 100, 100));
             bmp.SetPixel(3, 1, Color.FromArgb(230, 230, 230));
-            var def = new vdImageDef { Name = "I" };
-            def.SetUnRegisterDocument(img);
-            def.InternalSetBytes(new ByteArray(bmp.ToByteArray(System.Drawing.Imaging.ImageFormat.Png)));
-            img.Images.AddItem(def);
-            img.Model.Entities.AddItem(new vdImage(img, def, new gPoint(), 4, 0));
+            bmp.Save(png);
         }
-        RasterSheet(img).SetToBW();
-        var res = (Bitmap)((vdImage)img.Model.Entities[0]).ImageDefinition.Image.Image;
+        var sheet = RasterSheet(png);
+        sheet.SetToBW();
+        var res = (Bitmap)sheet.GetImageDrawing().ImageDefinition.Image.Image;
         Col(Color.Black, res.GetPixel(0, 0));
         Col(Color.White, res.GetPixel(3, 1));
+        System.IO.File.Delete(png);
     }
 
     // ---- vdLayerExt

@@ -195,7 +195,8 @@ namespace VectorDraw.Professional.vdObjects
             List<vdEntities> r = new List<vdEntities>();
             r.Add(Model.Entities);
             foreach (vdLayout l in LayOuts) r.Add(l.Entities);
-            foreach (vdBlock b in Blocks) r.Add(b.Entities);
+            // an xref's figures belong to its own drawing
+            foreach (vdBlock b in Blocks) if (b.ExternalReference == null) r.Add(b.Entities);
             return r;
         }
 
@@ -287,7 +288,7 @@ namespace VectorDraw.Professional.vdObjects
             mine.ExternalReference = b.ExternalReference;
             mine.XProperties = b.XProperties.Clone();
             Blocks.AddItem(mine);
-            foreach (vdFigure f in b.Entities) if (!f.Deleted) mine.Entities.AddItem(ImportFigure(f));
+            if (b.ExternalReference == null) foreach (vdFigure f in b.Entities) if (!f.Deleted) mine.Entities.AddItem(ImportFigure(f));
             return mine;
         }
         public vdTextstyle ImportTextStyle(vdTextstyle s)

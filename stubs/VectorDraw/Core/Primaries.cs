@@ -237,9 +237,10 @@ namespace VectorDraw.Professional.vdPrimaries
         string mXrefPath;
 
         public gPoint Origin { get; set; }
+        /// <summary>The block's figures; an external reference shows its drawing's model figures.</summary>
         public vdEntities Entities
         {
-            get { if (mEntities == null) mEntities = new vdEntities(); if (mEntities.Document == null) mEntities.Document = Document; return mEntities; }
+            get { if (ExternalReference != null) return ExternalReference.Model.Entities; if (mEntities == null) mEntities = new vdEntities(); if (mEntities.Document == null) mEntities.Document = Document; return mEntities; }
             set { mEntities = value; }
         }
         /// <summary>The referenced document of an external reference block.</summary>

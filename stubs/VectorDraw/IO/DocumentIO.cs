@@ -323,5 +323,12 @@ namespace VectorDraw.Professional.vdPrimaries
             x.SupportPath = host.SupportPath;
             if (x.OpenFile(path, host)) ExternalReference = x;
         }
+
+        // An xref's figures stay in its own drawing, not in the host's file.
+        public override void Serialize(Serializer serializer)
+        {
+            base.Serialize(serializer);
+            if (ExternalReference != null) serializer.Serialize(null, "Entities");
+        }
     }
 }
