@@ -78,6 +78,12 @@ namespace valleNia.Tests
             Assert.Same(r, AlcMultiline.GetMainFig(band));   // the rect took the temporary polyline's ids
             AlcMultiline.DeleteFig(r);
             Assert.Empty(d.Model.Entities);
+            // a circle: the band goes round once, an arrow on each half
+            var c = new vdCircle(d, new gPoint(0, 0), 3) { Layer = lr };
+            d.Model.Entities.AddItem(c);
+            Assert.True(new AlcMultiline(null, c).Execute());
+            Assert.Equal("3,0 -3,0 3,0 4,0 -4,0 4,0", Pts(Aux(lr, 1).Single()));
+            Assert.Equal(2, Aux(lr, 2).Length);
             // reversing keeps a closed list's start and moves each bulge to the reversed segment
             var vx = FigureTests.Pl(d, false, 0, 0, 0.5, 1, 0, 0, 1, 1, 0, 0, 1, 0).VertexList;
             AlcMultiline.ReversePolylineVertexes(vx, true);

@@ -480,13 +480,6 @@ namespace VectorDraw.Professional.vdFigures
         }
         public override double Length() { return 2 * Math.PI * Radius; }
         public override double Area() { return Math.PI * Radius * Radius; }
-        /// <summary>Two half-circle arcs, the first vertex repeated at the end.</summary>
-        public override vdPolyline AsPolyline()
-        {
-            vdPolyline pl = base.AsPolyline();
-            if (pl.VertexList.Count > 0) pl.VertexList.Add(new Vertex(pl.VertexList[0].x, pl.VertexList[0].y, pl.VertexList[0].z, 0));
-            return pl;
-        }
         public override void Transformby(Matrix mat)
         {
             gPoint c = mat.Transform(new gPoint(Center));
