@@ -128,7 +128,10 @@ public class DocumentFilesTests : IDisposable
         File.WriteAllText(F("x.xyz"), "nothing");
         File.WriteAllText(F("bad.dxf"), "zero\nSECTION\n");
         File.WriteAllText(F("bad.vdml"), "<NotBegin/>");
-        foreach (string f in new[] { "x.xyz", "bad.dxf", "bad.vdml", "missing.vdcl" })
+        // numbers are read culture-invariant, so "1,5" cannot be read either
+        string[] nums = { "LWPOLYLINE\n10\nabc", "LWPOLYLINE\n10\n1,5", "LINE\n10\nabc" };
+        for (int i = 0; i < nums.Length; i++) File.WriteAllText(F("n" + i + ".dxf"), "0\nSECTION\n2\nENTITIES\n0\n" + nums[i] + "\n20\n0\n0\nENDSEC\n");
+        foreach (string f in new[] { "x.xyz", "bad.dxf", "bad.vdml", "missing.vdcl", "n0.dxf", "n1.dxf", "n2.dxf" })
         {
             var doc = NewDoc();
             var ex = Assert.Throws<ilException>(() => valleNiaExt.LoadDocument(doc, F(f), 0));

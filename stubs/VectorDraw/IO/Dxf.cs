@@ -123,8 +123,14 @@ namespace vdDXF
         static double D(Pairs o, int code, double def)
         {
             string s = S(o, code, null);
+            return s == null ? def : N(s);
+        }
+        // A number as DXF writes it ("1.5", culture-invariant); any other text makes the file unreadable.
+        static double N(string s)
+        {
             double d;
-            return (s != null && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) ? d : def;
+            if (!double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) throw new InvalidDataException("Bad DXF number: '" + s + "'");
+            return d;
         }
         static int I(Pairs o, int code, int def) { return (int)D(o, code, def); }
         static gPoint P(Pairs o, int code) { return new gPoint(D(o, code, 0), D(o, code + 10, 0), D(o, code + 20, 0)); }
@@ -221,7 +227,7 @@ namespace vdDXF
                         foreach (Pair kv in o)
                         {
                             if (kv.Key != 10 && kv.Key != 20 && kv.Key != 42) continue;
-                            double v = double.Parse(kv.Value, CultureInfo.InvariantCulture);
+                            double v = N(kv.Value);
                             if (kv.Key == 10) vl.Add(new Vertex(v, 0, z));
                             else if (kv.Key == 20 && vl.Count > 0) vl[vl.Count - 1].y = v;
                             else if (kv.Key == 42 && vl.Count > 0) vl[vl.Count - 1].Bulge = v;
