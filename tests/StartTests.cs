@@ -102,8 +102,10 @@ namespace valleNia.Tests
             {
                 exnServices.ExnAppServices.SaveSetting(@"Views\Sheet\Zoom", 3);
                 exnServices.ExnAppServices.SaveSetting(@"Views\Width", 5);
+                exnServices.ExnAppServices.SaveSetting(@"Views\Angle", Math.PI);
                 exnServices.Initialize(env.Spec);
                 Assert.Equal(3, exnServices.ExnAppServices.ReadSetting(@"Views\Sheet\Zoom"));
+                Assert.Equal(Math.PI, exnServices.ExnAppServices.ReadSetting(@"Views\Angle"));
                 exnServices.ExnAppServices.DeleteKeyTree(@"Views\Sheet");
                 Assert.Null(exnServices.ExnAppServices.ReadSetting(@"Views\Sheet\Zoom"));
                 Assert.Equal(5, exnServices.ExnAppServices.ReadSetting(@"Views\Width"));

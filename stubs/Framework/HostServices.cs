@@ -286,6 +286,7 @@ namespace HostServices
             string type = value is byte[] || value is IConvertible ? value.GetType().FullName : typeof(string).FullName;
             string text = value is byte[] ? Convert.ToBase64String((byte[])value)
                 : value is DateTime ? ((DateTime)value).ToString("o", CultureInfo.InvariantCulture)
+                : value is double ? ((double)value).ToString("G17", CultureInfo.InvariantCulture)   // reads back equal
                 : value is IConvertible ? Convert.ToString(value, CultureInfo.InvariantCulture) : value.ToString();
             Datastore.Execute("INSERT OR REPLACE INTO exnSettings (UserId, SettingKey, SettingValue, ValueType) VALUES (@p0, @p1, @p2, @p3)", UserId, key, text, type);
         }
