@@ -542,9 +542,26 @@ namespace valleNia
 				try
 				{
 					tempFig = GetTempPolyline(fig);
-					// Circles and ellipses are skipped above, but other shapes go through
-					// GetTempPolyline and come out as a polyline here.
+					// Circles and ellipses are skipped above; rects, lines and arcs go through
+					// GetTempPolyline and come out as a polyline here, other figures as null.
+					if (tempFig == null)
+						continue;
 					ReversePolylineVertexes(tempFig.VertexList, tempFig.Flag == VdConstPlineFlag.PlFlagCLOSE);
+					// A line or rect is reversed itself too, so its geometry follows its node data.
+					if (fig is vdLine)
+					{
+						gPoint sp = (fig as vdLine).StartPoint;
+						(fig as vdLine).StartPoint = (fig as vdLine).EndPoint;
+						(fig as vdLine).EndPoint = sp;
+					}
+					else if (fig is vdRect)
+					{
+						vdRect rc = fig as vdRect;
+						double w = rc.Width, h = rc.Height;
+						rc.Rotation += h < 0 ? -Math.PI / 2 : Math.PI / 2;
+						rc.Width = Math.Abs(h);
+						rc.Height = h < 0 ? w : -w;
+					}
 					tempFig.UpdateEx();
 					string fldNm = null;
 					bool hasDot = true;

@@ -15,8 +15,8 @@ namespace valleNia
   public static class vdCompareExt
   {
     /// <summary>
-    /// Cache of block names already compared, each wrapped as ";name;" so IndexOf finds whole names
-    /// only.
+    /// Cache of the pairs of block names already compared, each wrapped as ";name/name2;" so IndexOf
+    /// finds whole pairs only.
     /// </summary>
     private static String ModifiedBlocks = "";
     private static String SameBlocks = "";
@@ -127,7 +127,8 @@ namespace valleNia
 
     private static Boolean IsSame(this vdInsert fig, vdInsert fig2, Int32 accuracy)
     {
-      String blockname = fig.Block.Name;
+      // Anonymous blocks may match under other names, so the pair of names is the cache key.
+      String blockname = fig.Block.Name + "/" + fig2.Block.Name;
 
       // Names of anonymous blocks (starting with ANONYM_) may differ between drawings, so only
       // their content is compared.
@@ -161,7 +162,7 @@ namespace valleNia
       else if (fig.Block.Entities.Count == 0 && fig2.Block.Entities.Count == 0)
            same = true;
 
-      // The result is cached by this insert's block name.
+      // The result is cached by the pair of block names.
       if (same) SameBlocks = SameBlocks + ";" + blockname + ";";
       else ModifiedBlocks = ModifiedBlocks + ";" + blockname + ";";
 

@@ -61,10 +61,11 @@ namespace valleNia
       foreach (Vertex gp in pl2.VertexList)
         pl.VertexList.Add(new Vertex(gp));
 
-      pl.Flag = pl2.Flag;
+      // A polyline appended to keeps its own flag.
+      if (appendToPolyline == null) pl.Flag = pl2.Flag;
       // A polyline whose first and last vertices meet within 1e-6 is marked closed.
-      if (pl2.VertexList.Count > 2 &&
-          pl2.VertexList[0].IsEqual(pl2.VertexList[pl2.VertexList.Count - 1], 1e-6))
+      if (pl.VertexList.Count > 2 &&
+          pl.VertexList[0].IsEqual(pl.VertexList[pl.VertexList.Count - 1], 1e-6))
         pl.Flag = VdConstPlineFlag.PlFlagCLOSE; 
 
       // XProps are copied and the polyline added to the layout only when it is newly created.
@@ -99,13 +100,16 @@ namespace valleNia
 
         if (vlist[0].IsEqual(pl.VertexList[pl.VertexList.Count - 1], 1e-6))
         {
-          // The shared vertex is dropped so it is not doubled.
+          // The shared vertex is dropped so it is not doubled; its bulge goes to the polyline's
+          // last vertex.
+          pl.VertexList[pl.VertexList.Count - 1].Bulge = vlist[0].Bulge;
           vlist.RemoveAt(0);
           pl.VertexList.AddRange(vlist);
         }
         else if (vlist[vlist.Count - 1].IsEqual(pl.VertexList[pl.VertexList.Count - 1], 1e-6))
         {
-          vlist.Reverse();
+          AlcMultiline.ReversePolylineVertexes(vlist, false);
+          pl.VertexList[pl.VertexList.Count - 1].Bulge = vlist[0].Bulge;
           vlist.RemoveAt(0);
           pl.VertexList.AddRange(vlist);
         }
@@ -114,10 +118,11 @@ namespace valleNia
         {
           // When prepending, the list is made to start at the shared point, then each vertex is
           // inserted at the front, so the order ends up reversed.
-          if (vlist[vlist.Count - 1].IsEqual(pl.VertexList[0], 1e-6)) vlist.Reverse();
+          if (vlist[vlist.Count - 1].IsEqual(pl.VertexList[0], 1e-6)) AlcMultiline.ReversePolylineVertexes(vlist, false);
 
+          // The shared vertex's side is the first one inserted, walked the other way.
+          var bulge = -vlist[0].Bulge;
           vlist.RemoveAt(0);
-          var bulge = 0.0;
 
           foreach (Vertex v in vlist)
           {

@@ -13,11 +13,12 @@ namespace valleNia
   public static class vdDimensionExt
   {
     /// <summary>
-    /// Deletes the dimension if it crosses the rectangle or if any grip point lies outside it, so
-    /// only wholly inside dimensions survive.
+    /// With DeleteIfOutside, deletes the dimension if it crosses the rectangle or if any grip point
+    /// lies outside it, so only wholly inside dimensions survive; without it, nothing is deleted.
     /// </summary>
     public static void Trim2(this vdDimension dim, vdRect rect, bool DeleteIfOutside)
     {
+      if (!DeleteIfOutside) return;
       var gpts = new gPoints();
 
       if (dim.IntersectWith(rect, VdConstInters.VdIntOnBothOperands, gpts))

@@ -65,12 +65,11 @@ namespace valleNia {
         pol = (fig as vdCircle).AsPolyline();
       else if (fig is vdEllipse) {
         // Ellipse sample points come back in the ellipse's own coordinates and are moved through
-        // its ECS and then the world-to-view matrix before becoming vertices.
+        // its ECS to world coordinates before becoming vertices.
         var pts = (fig as vdEllipse).GetSamplePoints(0, 0d);
         if (pts.Count > 0) {
           pol = new vdPolyline(fig.Document);
           fig.ECSMatrix.Transform(pts);
-          fig.Document.World2ViewMatrix.Transform(pts);
           pol.VertexList.AddRange(pts);
           pol.CopyXProps(fig);
         }

@@ -60,10 +60,10 @@ namespace valleNia
       {
         var lt = lr.LineType;
         if (!isVisible && figOrLine.HasHatch()) lt = lr.Document.LineTypes.FindName("INVISIBLE");
-        // This check uses the non-visible target, so in the visible case a figure already on the
-        // layer line type is skipped rather than set to SOLID or DASHED0.
+        // A figure already on its target line type is skipped.
+        if (isVisible) lt = figOrLine.FigType() == 1 ? lineTypePoint : lineTypeLine;
         if ((object)figOrLine.LineType == (object)lt) continue;
-        figOrLine.LineType = isVisible ? figOrLine.FigType() == 1 ?lineTypePoint : lineTypeLine : lt;
+        figOrLine.LineType = lt;
         figOrLine.UpdateEx();
       }
     }

@@ -73,6 +73,8 @@ namespace valleNia
                 pm.XProperties.AddItem(xp);
             }
             xp.PropValue = XPropValue;
+            // A property marked deleted is live again once it is set.
+            xp.Deleted = false;
             return xp;
         }
         /// <summary>

@@ -243,13 +243,11 @@ namespace valleNia
         }
 
         /// <summary>
-        /// The end points are moved here before the base call, so the offset curves and arrow
-        /// follow the transformed line once the cache is rebuilt.
+        /// The base call moves the end points, so the offset curves and arrow follow the
+        /// transformed line once the cache is rebuilt.
         /// </summary>
         public override void Transformby(Matrix mat)
         {
-            StartPoint = mat.Transform(StartPoint);
-            EndPoint = mat.Transform(EndPoint);
             base.Transformby(mat);
         }
 
@@ -394,6 +392,10 @@ namespace valleNia
 
             mLinesDistance = line.LinesDistance;
             mNumOfLines = line.NumOfLines;
+
+            mHatchColor = new vdColor();
+            mHatchColor.CopyFrom(line.HatchColor);
+            mHatchFillMode = line.HatchFillMode;
 
             mArrowColor = new vdColor();
             mArrowColor.CopyFrom(line.ArrowColor);

@@ -338,6 +338,17 @@ namespace valleNia.Tests
             DataRow r = Row("alcPMMeasurements", "MSRMNTGID", m);
             Assert.Equal(2L, r["MSRMNTLinePosition"]);
             Assert.Equal(10, D(r, "MSRMNTLength"), 6);
+            // a line and a rect are reversed themselves; a text on the layer is passed over
+            vdDocument doc2 = NewDoc();
+            vdLine ln = (vdLine)Banded(doc2, Guid.NewGuid(), new vdLine(doc2, new gPoint(0, 0), new gPoint(10, 0)));
+            doc2.Model.Entities.AddItem(new vdText(doc2) { TextString = "t", Layer = ln.Layer });
+            AlcMultiline.ChangeDirection(Proj(), ln);
+            Assert.Equal("10,0 0,0", FigureTests.Pts(new[] { ln.StartPoint, ln.EndPoint }));
+            Assert.Equal(side, BandSide(doc2), 6);
+            vdDocument doc3 = NewDoc();
+            vdRect rc = (vdRect)Banded(doc3, Guid.NewGuid(), new vdRect(doc3, new gPoint(0, 0), 10, 5, 0));
+            AlcMultiline.ChangeDirection(Proj(), rc);
+            Assert.Equal("0,0 0,5 10,5 10,0", FigureTests.Pts(rc.ToPolyline(false).VertexList));
         }
 
         [Fact]

@@ -249,6 +249,9 @@ namespace valleNia.Tests
             Assert.Equal(new[] { "A270-90", "A300-90", "A90-180", "A90-270", "E90-270", "L0,1 1,1", "L0,2 5,2", "L0,5 5,5", "L1,1 2,2", "L10,6 5,6", "L5,2 5,0", "L5,4 10,4", "L5,6 5,4", "vdDimension", "vdRect", "vdText" }, live);
             Assert.True(ins.Deleted && hatch.Deleted);
             Assert.False(txt.DoTrim2(rect));
+            var kept = new vdDimension(d) { DefPoint1 = new gPoint(8, 8), DefPoint2 = new gPoint(12, 8), LinePosition = new gPoint(10, 9) };
+            kept.Trim2(rect, false);
+            Assert.False(kept.Deleted);
             // an image keeps its pixels and is clipped: pixel y runs down from the top edge
             var def = new vdImageDef(); def.Image.Image = new Bitmap(100, 50);
             var img = new vdImage(d, def, new gPoint(0, 0), 10, 0);
@@ -305,6 +308,15 @@ namespace valleNia.Tests
             Assert.False(new vdLine(d, new gPoint(50, 0), new gPoint(60, 0)).AddToPolyline(d, ref pl));
             Assert.Equal(new double[] { -10, 0, -5, 1, 0, 0, 10, 0, 10, 5 }, pl.VertexList.SelectMany(v => new[] { v.x, v.y }));
             Assert.Contains(pl, d.ActiveLayOut.Entities);
+            // arcs keep their sides whichever way a curve is joined
+            vdPolyline bp = null;
+            new vdLine(d, new gPoint(0, 0), new gPoint(10, 0)).AddToPolyline(d, ref bp);
+            Pl(d, false, 10, 0, 1, 10, 10, 0).AddToPolyline(d, ref bp);       // starts at the end
+            Pl(d, false, 20, 10, 0.5, 10, 10, 0).AddToPolyline(d, ref bp);    // ends at the end
+            Pl(d, false, -10, 0, 0.5, 0, 0, 0).AddToPolyline(d, ref bp);      // ends at the start
+            Pl(d, false, -10, 0, 0.25, -20, 0, 0).AddToPolyline(d, ref bp);   // starts at the start
+            Assert.Equal("-20,0 -10,0 0,0 10,0 10,10 20,10", Pts(bp.VertexList));
+            Assert.Equal(new[] { -0.25, 0.5, 0, 1, -0.5, 0 }, bp.VertexList.Select(v => v.Bulge));
         }
 
         [Fact]
@@ -475,6 +487,9 @@ namespace valleNia.Tests
             co.MoveGripPointsAt(new VectorDraw.Generics.Int32Array { 0, 1 }, 1, 1, 0);
             Assert.Equal("1,1 11,6", Pts(co.GetGripPoints()));
             co.AlterDirection(1);
+            co.HatchColor = new vdColor(Color.Red); co.HatchFillMode = VdConstFill.VdFillModeNone;
+            var cc = new vdcoLine(); cc.MatchProperties(co, d);
+            Assert.Equal((Color.Red.ToArgb(), VdConstFill.VdFillModeNone), (cc.HatchColor.SystemColor.ToArgb(), cc.HatchFillMode));
             co.LinesDistance = "1,-2"; co.LinesColor = new vdColor(Color.Green); co.Update();
             Assert.Equal(1 - 2 / Math.Sqrt(5), co.BoundingBox.Bottom, 9);   // offset 1 to the left of (11,6)→(1,1)
             var t = new System.Data.DataTable();
@@ -573,6 +588,15 @@ namespace valleNia.Tests
             Assert.False(ins(a, 0).FigIsSame(ins(b, 0), 6));
             ((vdLine)b.Blocks.FindName("B").Entities[0]).EndPoint = new gPoint(1, 1);
             Assert.False(ins(a, 0).FigIsSame(ins(b, 0), 6));   // and now found modified
+            // anonymous blocks match by content, each pair of names cached on its own
+            Func<vdDocument, string, double, vdInsert> anon = (d, n, x) =>
+            {
+                var blk = d.Blocks.FindName(n) ?? d.Blocks.Add(n);
+                if (blk.Entities.Count == 0) blk.Entities.AddItem(new vdLine(d, new gPoint(0, 0), new gPoint(x, 1)));
+                return new vdInsert(d) { Block = blk, Xscale = 1, Yscale = 1 };
+            };
+            Assert.True(anon(a, "ANONYM_1", 1).FigIsSame(anon(b, "ANONYM_7", 1), 6));
+            Assert.False(anon(a, "ANONYM_1", 1).FigIsSame(anon(b, "ANONYM_8", 3), 6));
             vdCompareExt.ClearCheckedBlocks();
         }
     }

@@ -191,17 +191,10 @@ namespace VectorDraw.Professional.vdFigures
         public double Angle { get { return StartPoint.GetAngle(EndPoint); } }
         public gPoint MidPoint { get { return gPoint.MidPoint(StartPoint, EndPoint); } }
 
-        /// <summary>
-        /// Custom (proxy) line figures move their own end points before calling this base, so only plain lines
-        /// transform their points here.
-        /// </summary>
         public override void Transformby(Matrix mat)
         {
-            if (!(this is IvdProxyFigure))
-            {
-                StartPoint = mat.Transform(new gPoint(StartPoint));
-                EndPoint = mat.Transform(new gPoint(EndPoint));
-            }
+            StartPoint = mat.Transform(new gPoint(StartPoint));
+            EndPoint = mat.Transform(new gPoint(EndPoint));
             base.Transformby(mat);
         }
         public override gPoints GetGripPoints() { return new gPoints { new gPoint(StartPoint), new gPoint(EndPoint), MidPoint }; }
