@@ -34,7 +34,8 @@ namespace valleNia
 			Graphics graphicsHandle = Graphics.FromImage(bitmap);
 			graphicsHandle.InterpolationMode = InterpolationMode.HighQualityBicubic;
 			// Clean up the image, fill with white
-			graphicsHandle.FillRectangle(new SolidBrush(Color.White), destinationBounds);
+			using (SolidBrush white = new SolidBrush(Color.White))
+				graphicsHandle.FillRectangle(white, destinationBounds);
 
 			float ratio;
 			float newWidth;
@@ -43,10 +44,10 @@ namespace valleNia
 			// A source with zero height gives infinity or NaN here.
 			var imgRatio = (float)source.Width / (float)source.Height;
 
-			//Landscape
-			if (imgRatio >= 1f)
+			//Wider than the target
+			if (imgRatio >= destinationBounds.Width / destinationBounds.Height)
 			{
-				// Landscape scales to the full width. For example, 200x100 into 100x100 gives
+				// A wider source scales to the full width. For example, 200x100 into 100x100 gives
 				// ratio 0.5 and height 50, drawn at y 25.
 				ratio = destinationBounds.Width / bounds.Width;
 				newWidth = destinationBounds.Width;
@@ -54,11 +55,11 @@ namespace valleNia
 				float y = destinationBounds.Height - newHeight;
 				graphicsHandle.DrawImage(source, 0, y / 2, destinationBounds.Width, newHeight);
 			}
-			//Portrait
+			//Narrower than the target
 			else
 			{
-				// Portrait scales to the full height. For example, 100x200 into 100x100 gives
-				// width 50, drawn at x 25.
+				// A narrower source scales to the full height. For example, 100x200 into 100x100
+				// gives width 50, drawn at x 25.
 				ratio = destinationBounds.Height / bounds.Height;
 				newWidth = bounds.Width * ratio;
 				newHeight = destinationBounds.Height;
@@ -66,6 +67,7 @@ namespace valleNia
 				graphicsHandle.DrawImage(source, x / 2, 0, newWidth, destinationBounds.Height);
 			}
 
+			graphicsHandle.Dispose();
 			return bitmap;
 		}
 	}

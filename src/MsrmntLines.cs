@@ -136,6 +136,7 @@ namespace valleNia
 
                 graphics.DrawString(str, stringFont, stringBrush, destinationRectangle, sf);
                 graphics.Flush();
+                stringFont.Dispose(); stringBrush.Dispose(); sf.Dispose();
             }
             return bitmap;
         }

@@ -123,6 +123,9 @@ namespace valleNia
             InstanceServices.AppMngmntHostServices.UserLogout();
 
             if (m_RentStandalone != null) m_RentStandalone.ReleaseLicense();
+            // The keep-alive timer stops with the services; StartUp makes a new one.
+            if (m_UserIsAliveTimer != null) m_UserIsAliveTimer.Dispose();
+            m_UserIsAliveTimer = null;
 
             m_InstanceServices.ClearHostServices();
             // This is dropped so a later access through InstanceServices builds fresh services.

@@ -193,6 +193,7 @@ using ILVSLib.Notifications;
                     aTabPage.Controls.Remove(aFrm);
                     aFrm.Dispose();
                     TabPages.Remove(aTabPage);
+                    aTabPage.Dispose();
                     SelectedTabPageIndex = cndx;
                 }
             }

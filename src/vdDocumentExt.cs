@@ -86,9 +86,9 @@ namespace valleNia
             foreach (vdLayer lr in aDoc.Layers) AddLayer(lr, layers, sheetFlags, string.Empty);
             foreach (vdDocument xdoc in aDoc.ExternalReferences)
             {
-                // The XREF suffix uses the file name of the parent document aDoc, not of xdoc.
-                // When xdoc is aDoc itself, the suffix is empty.
-                foreach (vdLayer lr in xdoc.Layers) AddLayer(lr, layers, sheetFlags, aDoc == xdoc ? "" : System.IO.Path.GetFileName(aDoc.FileName));
+                // The XREF suffix uses the file name of xdoc. When xdoc is aDoc itself, the suffix
+                // is empty.
+                foreach (vdLayer lr in xdoc.Layers) AddLayer(lr, layers, sheetFlags, aDoc == xdoc ? "" : System.IO.Path.GetFileName(xdoc.FileName));
                 // Recurses into nested references. Duplicate descriptions are skipped in AddLayer,
                 // so repeated visits add no rows.
                 AddXRefLayers(xdoc, layers, sheetFlags);
@@ -1022,7 +1022,9 @@ namespace valleNia
             // image replaced by a thresholded copy.
             if (doc.DrngOfSheetIsVector())
             {
-                vdDocument vectDoc = doc.MainDrawing().Block.ToDocument();
+                // A sheet without a main drawing has no drawing to gray.
+                vdInsert drawing = doc.MainDrawing();
+                vdDocument vectDoc = drawing != null ? drawing.Block.ToDocument() : null;
                 if (vectDoc != null) vectDoc.AllEntitiesToGray(Color.Gray, Color.LightGray, false);
                 doc.Palette.Background = Color.White;
             }
@@ -1539,6 +1541,7 @@ namespace valleNia
                     foreach (vdFigure ent in entsToHide) ent.visibility = vdFigure.VisibilityEnum.Invisible;
                 }
                 vdDocument aDoc = entsToHide != null ? entsToHide.Document : doc;
+                Color prevBackground = aDoc.Palette.Background;
                 aDoc.Palette.Background = System.Drawing.Color.White;
                 Box qbx = new Box(bx);
                 qbx.TransformBy(aDoc.World2ViewMatrix);
@@ -1570,6 +1573,7 @@ namespace valleNia
                 aDoc.ActiveLayOut.Render.ColorPalette = vdRender.ColorDisplay.ByLayer;
                 aDoc.ActiveLayOut.RenderToGraphics(gr, qbx, aBmp.Width, aBmp.Height);
                 aDoc.ActiveLayOut.Render.ColorPalette = prevColorPalette;
+                aDoc.Palette.Background = prevBackground;
                 gr.Dispose();
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 aBmp.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -1790,8 +1794,10 @@ namespace valleNia
             vdEntities cEnts = new vdEntities();
             cEnts.SetUnRegisterDocument(doc);
             cEnts.RemoveAll();
+            List<vdFigure> tried = new List<vdFigure>();
             // Explodes repeatedly because exploding an insert can expose nested inserts. The loop
-            // ends when no non-empty insert remains. Errors on single figures are ignored.
+            // ends when no non-empty insert remains that was not tried already. Errors on single
+            // figures are ignored.
             while (goon)
             {
                 if (cEnts.Count > 0)
@@ -1799,6 +1805,7 @@ namespace valleNia
                     doc.UndoHistory.PushEnable(false);
                     foreach (vdFigure fig in cEnts)
                     {
+                        tried.Add(fig);
                         try
                         {
                             doc.CommandAction.CmdExplode(fig);
@@ -1812,7 +1819,7 @@ namespace valleNia
                 foreach (var ent in doc.ActiveLayOut.Entities)
                 {
                     if (ent.Deleted) continue;
-                    if (ent is vdInsert && (ent as vdInsert).Block.Entities.Count > 0)
+                    if (ent is vdInsert && (ent as vdInsert).Block.Entities.Count > 0 && !tried.Contains(ent))
                     {
                         cEnts.AddItem(ent);
                         goon = true;
@@ -2169,6 +2176,12 @@ namespace valleNia
                 System.IO.MemoryStream sourceDocStream = SourceDoc.ToStream(true);
                 // Round-trips the source through a gzip stream into the destination.
                 doc.LoadFromMemory(sourceDocStream, true);
+                // A document made here gets its actions and undo back once loaded.
+                if (DestinationDoc == null)
+                {
+                    doc.FreezeActionsStack.Pop();
+                    doc.UndoHistory.PopEnable();
+                }
             }
             finally { System.Windows.Forms.Cursor.Current = cr; }
             return doc;

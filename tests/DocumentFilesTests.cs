@@ -439,6 +439,11 @@ public class DocumentFilesTests : IDisposable
         var ln = Assert.IsType<vdLine>(doc.Model.Entities.Single(f => !f.Deleted));
         Box(ln.BoundingBox, 105, 0, 106, 0);
         Assert.False(lr.Frozen || lr.Lock);
+        // an insert that explodes to nothing is tried once, not for ever
+        doc.Blocks.Add("GONE").Entities.AddItem(new vdLine(doc, new gPoint(), P(1, 0)) { Deleted = true });
+        var gone = doc.AddInsert("GONE", P(0, 0));
+        Assert.True(System.Threading.Tasks.Task.Run(() => doc.Explode()).Wait(10000));
+        Assert.False(gone.Deleted);
     }
 
     [Fact]
@@ -486,6 +491,8 @@ public class DocumentFilesTests : IDisposable
         Line(into, 0, 0, 1, 0);
         Assert.Same(into, src.DuplicateDocument(into));
         Assert.Equal(5, Len(into), 9);
+        var made = src.DuplicateDocument(null);
+        Assert.Equal((5.0, true, false), (Len(made), made.UndoHistory.Enable, made.FreezeActions));
         // a sheet's xref comes along, its image not copied into it twice
         Assert.NotNull(RasterSheet(Png("p.png", 4, 2, Color.Red)).DuplicateDocument().GetImageDrawing());
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using VectorDraw.Geometry;
 using VectorDraw.Professional.Constants;
@@ -214,6 +215,9 @@ public class DocumentLayersTests
         doc.SetToBW();
         Col(Color.Gray, x.Layers.FindName("L").PenColor.SystemColor);
         Assert.Equal(Color.White, doc.Palette.Background);
+        var plain = NewDoc();   // no main drawing: only the background turns white
+        plain.SetToBW();
+        Assert.Equal(Color.White, plain.Palette.Background);
         // a raster sheet: dark pixels turn black and light ones white
         string png = SlipDocs.Temp(".png");
         using (var bmp = new Bitmap(4, 2))
@@ -228,6 +232,26 @@ public class DocumentLayersTests
         Col(Color.Black, res.GetPixel(0, 0));
         Col(Color.White, res.GetPixel(3, 1));
         System.IO.File.Delete(png);
+    }
+
+    [Fact]
+    public void GetAlcLayersNamesEachXrefsOwnFile()
+    {
+        var doc = NewDoc();
+        var files = new[] { SlipDocs.Temp(".vdml"), SlipDocs.Temp(".vdml") };
+        foreach (string f in files)
+        {
+            var x = NewDoc();
+            x.GetLayer("W");
+            Assert.True(x.SaveAs(f));
+            doc.AddExternalReference(Path.GetFileNameWithoutExtension(f), f);
+        }
+        var descr = doc.GetAlcLayers(null).Select(l => l.Descr).ToList();
+        foreach (string f in files)
+        {
+            Assert.Contains("W (XREF " + Path.GetFileName(f) + ")", descr);
+            File.Delete(f);
+        }
     }
 
     // ---- vdLayerExt
@@ -247,7 +271,7 @@ public class DocumentLayersTests
         Assert.Equal("INVISIBLE", r.LineType.Name);
         lr.SetLineWeight((int)VdConstLineWeight.LW_50);
         Assert.Equal((int)VdConstLineWeight.LW_50, lr.GetLineWeight());
-        Assert.Equal(("DASHED0", "SOLID"), (r.LineType.Name, r1.LineType.Name));
+        Assert.Equal(("DASHED0", "SOLID", "DASHED0"), (r.LineType.Name, r1.LineType.Name, ln.LineType.Name));
         Assert.Equal(vdLayerExt.NonVisibleLineTypeId, ((vdLayer)null).GetLineWeight());
     }
 

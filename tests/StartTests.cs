@@ -65,7 +65,11 @@ namespace valleNia.Tests
                 ds.Execute("update exnUsersActivity set LastAlive = 'x'");
                 exnServices.UserIsActive();
                 Assert.NotEqual("x", ds.CreateAndLoadDatatable("a", "select LastAlive from exnUsersActivity").Rows[0][0]);
+                exnServices srv = exnServices.ExnAppServices;
+                var timer = typeof(exnServices).GetField("m_UserIsAliveTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                Assert.NotNull(timer.GetValue(srv));
                 exnServices.Terminate();
+                Assert.Null(timer.GetValue(srv));   // no keep-alive ticks after the shut-down
                 Assert.False(CommonInfo.exnServicesInitialized);
                 Assert.Equal(1L, ds.CreateAndLoadDatatable("a", "select LoggedOut from exnUsersActivity").Rows[0][0]);
             }
