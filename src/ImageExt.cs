@@ -42,7 +42,7 @@ namespace valleNia
 			float newHeight;
 			
 			// A source with zero height gives infinity or NaN here.
-			var imgRatio = (float)source.Width / (float)source.Height;
+			var imgRatio = (float)source.Width / source.Height;
 
 			//Wider than the target
 			if (imgRatio >= destinationBounds.Width / destinationBounds.Height)

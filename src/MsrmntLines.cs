@@ -35,13 +35,13 @@ namespace valleNia
         /// </summary>
         public static int GetNextLineWidth(int lineWidth)
         {
-            const int dy = 2;  
+            const int step = 2;  
          
             for (int i = 0; i < LineWidths.Length; i++)
                 if (LineWidths[i] == lineWidth)
                 {
-                    if (i < LineWidths.Length - dy)
-                        return Math.Abs(LineWidths[i + dy]);
+                    if (i < LineWidths.Length - step)
+                        return Math.Abs(LineWidths[i + step]);
                 }
 
             // Absolute value of the last entry, used whenever no step forward is possible.
@@ -72,16 +72,14 @@ namespace valleNia
         {
             ImageCollection images = new ImageCollection();
 
-            int lineWidth = LineWidth;
-            int lineHeight = LineHeight;
-            images.ImageSize = new Size(lineWidth, lineHeight);
+            images.ImageSize = new Size(LineWidth, LineHeight);
             Bitmap img;
             for (int i = 0; i < LineWidths.Length; i++)
             {
                 int w=LineWidths[i];
                 if (w > 0)
                 {
-                    img = GenerateLineImage(lineWidth, lineHeight, w * 0.05f);
+                    img = GenerateLineImage(LineWidth, LineHeight, w * 0.05f);
                     img.Tag = w;
                     images.AddImage(img, string.Format("img{0}", w));
                 }
@@ -124,10 +122,8 @@ namespace valleNia
             {
                 Font stringFont = new Font("Tahoma", 8, FontStyle.Bold, GraphicsUnit.Point, ((byte)(1)));
                 SolidBrush stringBrush = new SolidBrush(Color.Black);
-                float sx = 0;
-                float sy = 0;
                 StringFormat sf = new StringFormat() { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-                var destinationRectangle = new RectangleF(sx, sy, bitmap.Width, bitmap.Height);
+                var destinationRectangle = new RectangleF(0, 0, bitmap.Width, bitmap.Height);
 
                 graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                 graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;

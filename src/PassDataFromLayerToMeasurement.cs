@@ -71,13 +71,13 @@ namespace valleNia
 
 
 
-                        IMsrmntBase Msrmnt = prj.MdtrExec(ProjMdtrActions.maMbGetMsrmnt, lr, false) as IMsrmntBase;
+                        IMsrmntBase msrmnt = prj.MdtrExec(ProjMdtrActions.maMbGetMsrmnt, lr, false) as IMsrmntBase;
 
                         // Must run before Calculate, because it turns the layer properties into
                         // instance rows.
-                        LayerInstanceDataToTable(Msrmnt as IMsrmnt2d);        
+                        LayerInstanceDataToTable(msrmnt as IMsrmnt2d);        
 
-                        Msrmnt.Calculate(false, false, true, true, null);
+                        msrmnt.Calculate(false, false, true, true, null);
 
                  
                     }
@@ -128,7 +128,7 @@ namespace valleNia
 
                     int sign = msrmnt.MSRMNTLayer.GetXPropStr(string.Format("MISign{0}",i)).ToIntegerV2();
 
-                    DataRow row = msrmnt.NewMeasurementInstance(
+                    msrmnt.NewMeasurementInstance(
                         i,
                         msrmnt.MSRMNTLayer.GetXPropStr(string.Format("MIJobType{0}",i)).ToIntegerV2(),
                         sign,

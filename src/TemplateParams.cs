@@ -233,23 +233,23 @@ namespace valleNia
                 {
                     // Fill is found by reflection, so any figure type exposing HatchProperties is
                     // handled. Types without that property are left alone.
-                    PropertyInfo propFillColor = (fig as object).GetType().GetProperty("HatchProperties");
-                    if (propFillColor != null)
+                    PropertyInfo hatchProp = fig.GetType().GetProperty("HatchProperties");
+                    if (hatchProp != null)
                     {
                         TemplateColors clrId = (TemplateColors)Convert.ToInt32(id);
                         // clrNone clears the hatch properties altogether rather than setting a
                         // colour.
                         if (clrId != TemplateColors.clrNone)
                         {
-                            object fillColor = propFillColor.GetValue(fig, null);
-                            if (fillColor != null)
+                            object hatchProps = hatchProp.GetValue(fig, null);
+                            if (hatchProps != null)
                                 if (clrId == TemplateColors.clrByLayer)
-                                    (fillColor as vdHatchProperties).FillColor.ByLayer = true;
+                                    (hatchProps as vdHatchProperties).FillColor.ByLayer = true;
                                 else
-                                    (fillColor as vdHatchProperties).FillColor = new vdColor(GetColor(clrId));
+                                    (hatchProps as vdHatchProperties).FillColor = new vdColor(GetColor(clrId));
                         }
                         else
-                            propFillColor.SetValue(fig, null, null);
+                            hatchProp.SetValue(fig, null, null);
                     }
                 }
             }
