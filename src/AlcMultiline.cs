@@ -166,7 +166,7 @@ namespace valleNia
 				while (!string.IsNullOrEmpty(auxIds))
 				{
 					string auxId = ILStandardLIB.ilStandardLIB.StrUpToToken(ref auxIds, ";");
-					vdFigure fig = mainPl.Layer.GetFigByLrFigId(Convert.ToUInt32(Convert.ToUInt32(auxId)));
+					vdFigure fig = mainPl.Layer.GetFigByLrFigId(Convert.ToUInt32(auxId));
 					if (fig is vdPolyline && MsrmntXProps.GetMsrmntXPropInt(fig, MsrmntXPropsEnum.amAuxFigType) == xpropAuxFigTypeLine && MsrmntXProps.GetMsrmntXPropLong(fig, MsrmntXPropsEnum.amMainPl) == mainPl.LrFigId())
 					{
 						vdPolyline auxPl = fig as vdPolyline;
@@ -181,10 +181,10 @@ namespace valleNia
 						double angle2 = Globals.RadiansToDegrees(Globals.FixAngle(Globals.IncludedAngle(mainPl.VertexList[1], mainPl.VertexList[0], auxPlVxs[0])));
 
 						Vertexes vxs = new Vertexes();
-						Vertexes mainVxs = (mainPl.Flag == VdConstPlineFlag.PlFlagCLOSE) ? auxPl.VertexList : auxPlVxs;
+						Vertexes bandVxs = (mainPl.Flag == VdConstPlineFlag.PlFlagCLOSE) ? auxPl.VertexList : auxPlVxs;
 						// The vertices that lie on the main line are dropped. What remains is the
 						// offset side of the band outline that DrawAuxLines built.
-						foreach (Vertex vx in mainVxs)
+						foreach (Vertex vx in bandVxs)
 						if (!mainPl.PointOnCurve(vx, true))
 							vxs.Add(new Vertex(vx));
 						if (vxs.Count > 0)
@@ -756,7 +756,7 @@ namespace valleNia
 			}
 		}
 
-		private void DrawDirection(vdPolyline mainPl, double offset)
+		private void DrawDirection(vdPolyline mainPl, double lnWd)
 		{
 			int nVertexes = mainPl.Flag == VdConstPlineFlag.PlFlagOPEN ? 
 					mainPl.VertexList.Count : mainPl.VertexList.Count + 1;
@@ -813,7 +813,7 @@ namespace valleNia
                     ArrowAngle;
 				// The arrow arms are 20% of the band width. Example: a width of 5 gives arms of
 				// length 1.
-				AddDirection(mainPl, startPt, angle, offset*ArrowLengthToWidth/100);
+				AddDirection(mainPl, startPt, angle, lnWd*ArrowLengthToWidth/100);
 			}
 		}
 
@@ -921,7 +921,7 @@ namespace valleNia
 			else
 			{
 				auxPl.HatchProperties = new vdHatchProperties(VdConstFill.VdFillModeSolidFrame);
-                auxPl.HatchProperties.Solid2dTransparency = (byte)Math.Round(0.0);
+                auxPl.HatchProperties.Solid2dTransparency = 0;
             }
 			m_Doc.ActiveLayOut.Entities.Add(auxPl);
 

@@ -63,9 +63,7 @@ namespace valleNia
         /// </summary>
         private object GetProperty(string PropName)
         {
-            object rv = null;
-
-            return rv;
+            return null;
         }
 
         public int NumOfLines
@@ -263,66 +261,66 @@ namespace valleNia
                 // pushed pen styles that must be popped in the same order.
                 render.DrawLine(this, StartPoint, EndPoint);
 
-                vdGdiPenStyle capsr = new vdGdiPenStyle();
-                capsr.CopyFrom(render.PenStyle);
-                capsr.color = mLinesColor.SystemColor;
-                render.PushPenstyle(capsr);
+                vdGdiPenStyle penStyle = new vdGdiPenStyle();
+                penStyle.CopyFrom(render.PenStyle);
+                penStyle.color = mLinesColor.SystemColor;
+                render.PushPenstyle(penStyle);
 
                 // Temporary polyline that is never added to the document; it only carries the
                 // closed outline and its hatch for drawing.
-                vdPolyline curve = new vdPolyline();
-                curve.MatchProperties(this, this.Document);
-                curve.VertexList.RemoveAll();
-                curve.SetUnRegisterDocument(Document);
+                vdPolyline outline = new vdPolyline();
+                outline.MatchProperties(this, this.Document);
+                outline.VertexList.RemoveAll();
+                outline.SetUnRegisterDocument(Document);
 
                 vdArray<vdCurves> offCurveList = Offsetcurves();
                 for (int i = 0; i < offCurveList.Count; ++i)
                 {
                     vdCurves curves = offCurveList[i];
-                    foreach (vdCurve curve2 in curves)
+                    foreach (vdCurve curve in curves)
                     {
-                        gPoints points = curve2.GetSamplePoints(0, 0);
+                        gPoints points = curve.GetSamplePoints(0, 0);
                         if (points.Count > 0)
                         {
                             // The second offset curve is reversed so its points run back from
                             // EndPoint to StartPoint; without this the closed outline would cross
                             // itself instead of forming a strip.
                             if (i == 1) points.Reverse();
-                            curve.VertexList.AddRange(points);
+                            outline.VertexList.AddRange(points);
                         }
                     }
                 }
-                curve.Flag = VdConstPlineFlag.PlFlagCLOSE;
-                curve.HatchProperties = new vdHatchProperties();
-                curve.HatchProperties.FillMode = HatchFillMode;
-                curve.HatchProperties.FillColor.CopyFrom(HatchColor);
+                outline.Flag = VdConstPlineFlag.PlFlagCLOSE;
+                outline.HatchProperties = new vdHatchProperties();
+                outline.HatchProperties.FillMode = HatchFillMode;
+                outline.HatchProperties.FillColor.CopyFrom(HatchColor);
 
                 // For selection the outline is sent directly as points, each marked with segment
                 // -1, so the pick hits this figure and not the temporary polyline.
                 if (render is RenderSelect)
                 {
                     render.PushMatrix(ECSMatrix);
-                    gPoints points = curve.GetSamplePoints(render.CurveResolution, render.PixelSize);
+                    gPoints points = outline.GetSamplePoints(render.CurveResolution, render.PixelSize);
                     points.SegmentPoints = new Int32Array();
                     foreach (var v in points) points.SegmentPoints.AddItem(-1);
                     render.DrawPLine(this, points);
 
-                    if (curve.HatchProperties.FillMode != VdConstFill.VdFillModeNone)
+                    if (outline.HatchProperties.FillMode != VdConstFill.VdFillModeNone)
                         render.DrawSolidPolygon(this, points, vdRender.PolygonType.PoliHatch);
 
                     render.PopMatrix();
                 }
                 else
                 {
-                    curve.Draw(render);
+                    outline.Draw(render);
                 }
 
                 render.PopPenstyle();
 
-                capsr = new vdGdiPenStyle();
-                capsr.CopyFrom(render.PenStyle);
-                capsr.color = mArrowColor.SystemColor;
-                render.PushPenstyle(capsr);
+                penStyle = new vdGdiPenStyle();
+                penStyle.CopyFrom(render.PenStyle);
+                penStyle.color = mArrowColor.SystemColor;
+                render.PushPenstyle(penStyle);
 
                 // The arrow is filled when the outline is filled and drawn as a closed line
                 // otherwise.
@@ -416,18 +414,18 @@ namespace valleNia
             vdCurves curves = getOffsetCurve(-0.2);
             if (curves.Count > 0 && curves[0] is vdLine)
             {
-                gPoint p = new gPoint(gPoint.MidPoint((curves[0] as vdLine).StartPoint, (curves[0] as vdLine).EndPoint));
+                gPoint apex = new gPoint(gPoint.MidPoint((curves[0] as vdLine).StartPoint, (curves[0] as vdLine).EndPoint));
 
-                gPoint ofP = new gPoint(gPoint.MidPoint(StartPoint, EndPoint));
+                gPoint midPt = new gPoint(gPoint.MidPoint(StartPoint, EndPoint));
                 Vector vct = StartPoint.Direction(EndPoint);
 
-                points.Add(new gPoint(p));
+                points.Add(new gPoint(apex));
                 gPoint pt = new gPoint();
-                pt.SetOffsetFrom(ofP, vct, 0.2);
+                pt.SetOffsetFrom(midPt, vct, 0.2);
                 points.Add(new gPoint(pt));
-                pt.SetOffsetFrom(ofP, vct, -0.2);
+                pt.SetOffsetFrom(midPt, vct, -0.2);
                 points.Add(new gPoint(pt));
-                points.Add(new gPoint(p));
+                points.Add(new gPoint(apex));
             }
             return points;
         }

@@ -43,24 +43,24 @@ namespace valleNia
             var UsrPL = document.CommandAction.getUserPolyline();
             if (UsrPL == null) return null;
 
-            var schPl = new vdcoPolyline(dobj);
+            var newPl = new vdcoPolyline(dobj);
             
             // Undo recording is off while the new figure is set up, so only the final add to the
             // layout is recorded.
             document.UndoHistory.PushEnable(false);
 
-            schPl.SetUnRegisterDocument(document);
-            schPl.InitializeProperties();
-            schPl.setDocumentDefaults();
-            schPl.VertexList = new Vertexes(UsrPL.VertexList);
+            newPl.SetUnRegisterDocument(document);
+            newPl.InitializeProperties();
+            newPl.setDocumentDefaults();
+            newPl.VertexList = new Vertexes(UsrPL.VertexList);
             // The user's points are in user coordinates and are moved into world coordinates here.
-            schPl.Transformby(document.User2WorldMatrix);
+            newPl.Transformby(document.User2WorldMatrix);
             
             document.UndoHistory.PopEnable();
-            document.ActionLayout.Entities.AddItem(schPl);
-            document.ActionDrawFigure(schPl);
+            document.ActionLayout.Entities.AddItem(newPl);
+            document.ActionDrawFigure(newPl);
 
-            return schPl;
+            return newPl;
         }
 
 
