@@ -128,7 +128,7 @@ namespace valleNia
     private static Boolean IsSame(this vdInsert fig, vdInsert fig2, Int32 accuracy)
     {
       // Anonymous blocks may match under other names, so the pair of names is the cache key.
-      String blockname = fig.Block.Name + "/" + fig2.Block.Name;
+      String blockNames = fig.Block.Name + "/" + fig2.Block.Name;
 
       // Names of anonymous blocks (starting with ANONYM_) may differ between drawings, so only
       // their content is compared.
@@ -137,7 +137,7 @@ namespace valleNia
           return false;
 
       // A block already found different fails at once without comparing its content again.
-      if (ModifiedBlocks.IndexOf(";" + blockname + ";") >= 0)
+      if (ModifiedBlocks.IndexOf(";" + blockNames + ";") >= 0)
         return false;
 
       Double epsilon = accuracy.GetAccuracy();
@@ -149,7 +149,7 @@ namespace valleNia
 
       // The cache is checked only after the placement test, because identical content does not
       // mean an identical insert.
-      if (SameBlocks.IndexOf(";" + blockname + ";") >= 0)
+      if (SameBlocks.IndexOf(";" + blockNames + ";") >= 0)
         return true;
 
       Boolean same = false;
@@ -163,8 +163,8 @@ namespace valleNia
            same = true;
 
       // The result is cached by the pair of block names.
-      if (same) SameBlocks = SameBlocks + ";" + blockname + ";";
-      else ModifiedBlocks = ModifiedBlocks + ";" + blockname + ";";
+      if (same) SameBlocks = SameBlocks + ";" + blockNames + ";";
+      else ModifiedBlocks = ModifiedBlocks + ";" + blockNames + ";";
 
       return same;
     }

@@ -65,7 +65,7 @@ namespace valleNia
       if (appendToPolyline == null) pl.Flag = pl2.Flag;
       // A polyline whose first and last vertices meet within 1e-6 is marked closed.
       if (pl.VertexList.Count > 2 &&
-          pl.VertexList[0].IsEqual(pl.VertexList[pl.VertexList.Count - 1], 1e-6))
+          pl.VertexList[0].IsEqual(pl.VertexList[pl.VertexList.Count - 1], numericExt.vdEpsilonDouble))
         pl.Flag = VdConstPlineFlag.PlFlagCLOSE; 
 
       // XProps are copied and the polyline added to the layout only when it is newly created.
@@ -98,7 +98,7 @@ namespace valleNia
         foreach (Vertex v in pl2.VertexList) 
           vlist.Add(new Vertex(v));
 
-        if (vlist[0].IsEqual(pl.VertexList[pl.VertexList.Count - 1], 1e-6))
+        if (vlist[0].IsEqual(pl.VertexList[pl.VertexList.Count - 1], numericExt.vdEpsilonDouble))
         {
           // The shared vertex is dropped so it is not doubled; its bulge goes to the polyline's
           // last vertex.
@@ -106,19 +106,19 @@ namespace valleNia
           vlist.RemoveAt(0);
           pl.VertexList.AddRange(vlist);
         }
-        else if (vlist[vlist.Count - 1].IsEqual(pl.VertexList[pl.VertexList.Count - 1], 1e-6))
+        else if (vlist[vlist.Count - 1].IsEqual(pl.VertexList[pl.VertexList.Count - 1], numericExt.vdEpsilonDouble))
         {
           AlcMultiline.ReversePolylineVertexes(vlist, false);
           pl.VertexList[pl.VertexList.Count - 1].Bulge = vlist[0].Bulge;
           vlist.RemoveAt(0);
           pl.VertexList.AddRange(vlist);
         }
-        else if (vlist[0].IsEqual(pl.VertexList[0], 1e-6) ||
-                 vlist[vlist.Count - 1].IsEqual(pl.VertexList[0], 1e-6))
+        else if (vlist[0].IsEqual(pl.VertexList[0], numericExt.vdEpsilonDouble) ||
+                 vlist[vlist.Count - 1].IsEqual(pl.VertexList[0], numericExt.vdEpsilonDouble))
         {
           // When prepending, the list is made to start at the shared point, then each vertex is
           // inserted at the front, so the order ends up reversed.
-          if (vlist[vlist.Count - 1].IsEqual(pl.VertexList[0], 1e-6)) AlcMultiline.ReversePolylineVertexes(vlist, false);
+          if (vlist[vlist.Count - 1].IsEqual(pl.VertexList[0], numericExt.vdEpsilonDouble)) AlcMultiline.ReversePolylineVertexes(vlist, false);
 
           // The shared vertex's side is the first one inserted, walked the other way.
           var bulge = -vlist[0].Bulge;

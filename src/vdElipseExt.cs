@@ -20,12 +20,12 @@ namespace valleNia
                 return;
 
             List<double> angles = new List<double>();
-            bool FullElipse = false;
+            bool isArc = false;
             // When the start and end angles differ, the end points join the crossing points, so
             // every span between two neighbouring angles gets its own test.
             if (ellipse.StartAngle != ellipse.EndAngle)
             {
-                FullElipse = true;
+                isArc = true;
                 angles.Add(new Vector(ellipse.Center, ellipse.getStartPoint()).Angle2DDirection());
                 angles.Add(new Vector(ellipse.Center, ellipse.getEndPoint()).Angle2DDirection());
             }
@@ -46,38 +46,36 @@ namespace valleNia
 
             for (int i = 0; i < angles.Count; i ++)
             {
-                double plus = 0.0;
+                double angle1 = angles[i];
+                double angle2 = angles[i < angles.Count  - 1 ? i + 1 :0];
 
-                double angle1 = angles[i] + plus;
-                double angle2 = angles[i < angles.Count  - 1 ? i + 1 :0] + plus;
+                double midAngle;
 
-                double a3;
-
-                // a3 is the angle midway along the span. For the wrapping span with angle1 = 5.5
-                // and angle2 = 0.5, a3 = 5.5 + π - 2.5 ≈ 6.14.
+                // midAngle is the angle midway along the span. For the wrapping span with angle1 = 5.5
+                // and angle2 = 0.5, midAngle = 5.5 + π - 2.5 ≈ 6.14.
                 if (i < angles.Count -1 )
-                    a3 = angle1 + (angle2 - angle1) / 2.0;
+                    midAngle = angle1 + (angle2 - angle1) / 2.0;
                 else
-                    a3 = angle1 + Math.PI - (angle1 - angle2) / 2.0;
+                    midAngle = angle1 + Math.PI - (angle1 - angle2) / 2.0;
 
-                if (a3 >= Math.PI * 2)
-                    a3 -= Math.PI * 2;
+                if (midAngle >= Math.PI * 2)
+                    midAngle -= Math.PI * 2;
 
                 // A ray 10000 units long from the centre at the mid angle gives a sample point on
                 // this span of the ellipse.
-                vdLine ln = new vdLine(ellipse.Center, ellipse.Center.Polar(a3, 10000));
-                gPoints f = new gPoints();
-                ln.IntersectWith(ellipse, VectorDraw.Professional.Constants.VdConstInters.VdIntOnBothOperands, f);
+                vdLine ln = new vdLine(ellipse.Center, ellipse.Center.Polar(midAngle, 10000));
+                gPoints rayPoints = new gPoints();
+                ln.IntersectWith(ellipse, VectorDraw.Professional.Constants.VdConstInters.VdIntOnBothOperands, rayPoints);
 
                 // A span whose sample point falls outside the rectangle is trimmed away.
-                if (f.Count > 0)
-                    if (!rect.BoundingBox.PointInBox(f[0]))
+                if (rayPoints.Count > 0)
+                    if (!rect.BoundingBox.PointInBox(rayPoints[0]))
                     {
                         vdCurve TrimOut;
-                        ellipse.Trim(temp, f[0],out TrimOut );
+                        ellipse.Trim(temp, rayPoints[0],out TrimOut );
 
                         // The piece split off is clipped again against the same rectangle.
-                        if (FullElipse && TrimOut !=null )
+                        if (isArc && TrimOut !=null )
                             Trim2(TrimOut as vdEllipse, rect, DeleteIfOutside);
                         // Stop once the trim has deleted this ellipse.
                         if (ellipse.Deleted)

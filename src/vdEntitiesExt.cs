@@ -28,9 +28,7 @@ namespace valleNia
                 ents.Document.Model.Entities.AddItem(nt);
                 // A figure whose trim returns false is marked deleted but stays in the model
                 // entities.
-                bool delete = !nt.DoTrim2(rect);
-                
-                if (delete )
+                if (!nt.DoTrim2(rect))
                     nt.Deleted = true;
 
             }

@@ -384,9 +384,9 @@ namespace valleNia {
       string ids = lt == FigDtlType.Undefined? "" : ";" + fig.GetMsrmntXPropStr(MsrmntXPropsEnum.FigLabelsIds).Trim() + ";";
       foreach (var lbl in lbls) {
         if (ids != "") {
-          string tokenToDetele = ";" + lbl.LrFigId().ToString() + ";";
-          if (ids.IndexOf(tokenToDetele) >= 0)
-            ids = ids.Remove(ids.IndexOf(tokenToDetele), tokenToDetele.Length-1).Trim();
+          string tokenToDelete = ";" + lbl.LrFigId().ToString() + ";";
+          if (ids.IndexOf(tokenToDelete) >= 0)
+            ids = ids.Remove(ids.IndexOf(tokenToDelete), tokenToDelete.Length-1).Trim();
         }
         lbl.Deleted = true;
       }

@@ -60,16 +60,16 @@ namespace valleNia {
       }
     }
 
-    private static void Rotate(this vdInsert ins, double AngleInDegrees) {
-      if (AngleInDegrees.IsZero()) return;
+    private static void Rotate(this vdInsert ins, double angleInDegrees) {
+      if (angleInDegrees.IsZero()) return;
       try {
         // When the document has an image drawing, the image is rotated instead of the insert.
         var image = ins.Document.GetImageDrawing();
         if (image != null) {
-          image.Rotation = Globals.DegreesToRadians(AngleInDegrees);
+          image.Rotation = Globals.DegreesToRadians(angleInDegrees);
           image.Update();
         } else {        
-          ins.Rotation = Globals.DegreesToRadians(AngleInDegrees);
+          ins.Rotation = Globals.DegreesToRadians(angleInDegrees);
           ins.Update();
         }
       }

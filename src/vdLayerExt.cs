@@ -287,7 +287,7 @@ namespace valleNia
       if (lrSource == null || lrSource.Deleted) return null;
       var doc = lrSource.Document;
       // The clone keeps the source name until a free suffix is found below.
-      var lr = (vdLayer)lrSource.Clone(doc); ;
+      var lr = (vdLayer)lrSource.Clone(doc);
       var cnt = 1;
       // The first free "_n" suffix is taken; if "L_1" exists the copy becomes "L_2".
       while (true)
@@ -304,10 +304,10 @@ namespace valleNia
       var entities = lrSource.GetReferenceObjects();
       foreach (vdFigure fig in entities)
       {
-        var Nfig = (vdFigure)fig.Clone(doc); ;
-        Nfig.Layer = lr;
+        var newFig = (vdFigure)fig.Clone(doc);
+        newFig.Layer = lr;
         // Copies go to the active layout whatever layout held the source figures.
-        doc.ActiveLayOut.Entities.AddItem(Nfig);
+        doc.ActiveLayOut.Entities.AddItem(newFig);
       }
       return lr;
     }

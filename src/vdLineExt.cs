@@ -44,16 +44,16 @@ namespace valleNia
         nwEdP = new gPoint(iPoints[1]);
       }
       // is there a new line to create
-      if (nwStP != null && nwEdP != null && !gPointExt.IsEqual(nwStP, nwEdP, 1e-09))
+      if (nwStP != null && nwEdP != null && !gPointExt.IsEqual(nwStP, nwEdP, numericExt.EpsilonDouble))
       {
-        vdLine Nline = new vdLine(nwStP, nwEdP);
-        Nline.SetUnRegisterDocument(ln.Document);
-        Nline.setDocumentDefaults();
-        ln.Document.ActionLayout.Entities.AddItem(Nline);
-        Nline.Layer = ln.Layer;
-        Nline.LineType = ln.LineType;
-        Nline.LineWeight = ln.LineWeight;
-        Nline.PenColor = ln.PenColor;
+        vdLine newLine = new vdLine(nwStP, nwEdP);
+        newLine.SetUnRegisterDocument(ln.Document);
+        newLine.setDocumentDefaults();
+        ln.Document.ActionLayout.Entities.AddItem(newLine);
+        newLine.Layer = ln.Layer;
+        newLine.LineType = ln.LineType;
+        newLine.LineWeight = ln.LineWeight;
+        newLine.PenColor = ln.PenColor;
       }
       // The original line is always removed once an intersection exists; the trimmed copy replaces
       // it.

@@ -30,7 +30,7 @@ namespace valleNia
           return null;
 
         param = null;
-        string data = sourcePl.FigXProp("FigData".ToString());
+        string data = sourcePl.FigXProp("FigData");
         if (String.IsNullOrEmpty(data))
           return null;
 
@@ -42,7 +42,7 @@ namespace valleNia
         string[] dataArray = data.Split('/');
         int nNodes = sourcePl.VertexList.Count;
         // Flag 0 means open. An open 4-node polyline has 3 segments, and a closed one has 4.
-        int nSegments = (sourcePl.Flag == 0) ? (nNodes - 1) : nNodes;
+        int nSegments = (sourcePl.Flag == VdConstPlineFlag.PlFlagOPEN) ? (nNodes - 1) : nNodes;
 
         if ((dataPerNode && dataArray.Length != nNodes) || (!dataPerNode && dataArray.Length != nSegments))
           return null;
@@ -63,11 +63,11 @@ namespace valleNia
 
         // Picks the paramName entry out of the ';'-separated FigData and splits its values on '/'.
         // Empty entries are dropped.
-        string VertexesHeights = ilLIB.ReadToken(paramName, pl.FigXProp("FigData"), ";");
-        if (VertexesHeights != "")
+        string paramData = ilLIB.ReadToken(paramName, pl.FigXProp("FigData"), ";");
+        if (paramData != "")
         {
 
-          string[] data = VertexesHeights.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+          string[] data = paramData.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
           double[] vertexesData = new double[data.Length];
           for (int ind = 0; ind < data.Length; ind++)
             vertexesData[ind] = ilLIB.s2d(data[ind]);
@@ -75,10 +75,10 @@ namespace valleNia
           // For example, "2/3" on 4 vertices gives 2,3,3,3. Extra values are kept.
           if (vertexesData.Length < pl.VertexList.Count)
           {
-            double[] data1 = vertexesData;
+            double[] readData = vertexesData;
             vertexesData = new double[pl.VertexList.Count];
-            for (int ind = 0; ind < data1.Length; ind++) vertexesData[ind] = data1[ind];
-            for (int ind = data1.Length; ind < vertexesData.Length; ind++) vertexesData[ind] = data1[data1.Length - 1];
+            for (int ind = 0; ind < readData.Length; ind++) vertexesData[ind] = readData[ind];
+            for (int ind = readData.Length; ind < vertexesData.Length; ind++) vertexesData[ind] = readData[readData.Length - 1];
           }
           return vertexesData;
         }
@@ -101,14 +101,14 @@ namespace valleNia
 
         // A closed polyline has one more segment than an open one, so the loop below runs over
         // Count segments when closed and Count-1 when open.
-        int nNodes = pl.Flag == 0 ? pl.VertexList.Count : pl.VertexList.Count + 1;
+        int nNodes = pl.Flag == VdConstPlineFlag.PlFlagOPEN ? pl.VertexList.Count : pl.VertexList.Count + 1;
         info.Add(string.Format("{0} :", ilStandardLIB.RsrcMngr.rsrcGetMessage("SegmentLengths")));
         for (int i = 0; i < nNodes - 1; i++)
         {
-          vdCurve echo = pl.GetFigureAtSegmentIndex(i);
+          vdCurve segment = pl.GetFigureAtSegmentIndex(i);
           // Segments that return no figure are skipped, so the numbering can have gaps.
-          if (echo != null)
-            info.Add(string.Format("{0} : {1}", i + 1, Math.Round(echo.Length(), decNo)));
+          if (segment != null)
+            info.Add(string.Format("{0} : {1}", i + 1, Math.Round(segment.Length(), decNo)));
         }
 
 
@@ -154,14 +154,14 @@ namespace valleNia
       {
         // The first pass stores each line segment's direction angle. Arcs get 999 and are never
         // used, because arc segments only carry the offset forward.
-        double[] sides = new double[pl.VertexList.Count - 1];
+        double[] sideAngles = new double[pl.VertexList.Count - 1];
         for (int ind = 0; ind < pl.VertexList.Count - 1; ind++)
         {
           vdLine segment = pl.GetFigureAtSegmentIndex(ind) as vdLine;
           if (segment != null)
-            sides[ind] = segment.StartPoint.GetAngle(segment.EndPoint);
+            sideAngles[ind] = segment.StartPoint.GetAngle(segment.EndPoint);
           else
-            sides[ind] = 999;
+            sideAngles[ind] = 999;
         }
 
         double dx = 0, dy = 0;
@@ -171,11 +171,11 @@ namespace valleNia
         // the arc keeps its shape. sideLengths needs at least Count-1 entries.
         for (int ind = 1; ind < pl.VertexList.Count; ind++)
         {
-          vdFigure echo = pl.GetFigureAtSegmentIndex(ind - 1);
-          if (echo is vdLine)
+          vdFigure segment = pl.GetFigureAtSegmentIndex(ind - 1);
+          if (segment is vdLine)
           {
-            dx = (pl.VertexList[ind - 1].x + sideLengths[ind - 1] * Math.Cos(sides[ind - 1])) - pl.VertexList[ind].x;
-            dy = (pl.VertexList[ind - 1].y + sideLengths[ind - 1] * Math.Sin(sides[ind - 1])) - pl.VertexList[ind].y;
+            dx = (pl.VertexList[ind - 1].x + sideLengths[ind - 1] * Math.Cos(sideAngles[ind - 1])) - pl.VertexList[ind].x;
+            dy = (pl.VertexList[ind - 1].y + sideLengths[ind - 1] * Math.Sin(sideAngles[ind - 1])) - pl.VertexList[ind].y;
             pl.VertexList[ind].x += dx;
             pl.VertexList[ind].y += dy;
           }
@@ -455,7 +455,7 @@ namespace valleNia
           return;
         // The hatch is dropped before exploding. The original is then only marked deleted, and the
         // trimmed pieces replace it.
-        if (pl.HatchProperties != null) { pl.HatchProperties = null; };
+        if (pl.HatchProperties != null) { pl.HatchProperties = null; }
         pl.Explode().TrimEntitiesFromExplode2(rect, pl);
         pl.Deleted = true;
       }

@@ -29,9 +29,9 @@ namespace valleNia
                 {
                     // The new id is written back on the object, so later calls return the same
                     // value.
-                    Guid g1 = Guid.NewGuid();
-                    prm.SetXProp("AlcId", g1);
-                    return g1;
+                    Guid newId = Guid.NewGuid();
+                    prm.SetXProp("AlcId", newId);
+                    return newId;
                 }
                 else
                     return Guid.Empty;
@@ -162,19 +162,19 @@ namespace valleNia
         public static ulong LrFigId(this vdPrimary pm)
         {
             // A stored id of zero counts as not yet assigned.
-            ulong LrFigId = MsrmntXProps.GetMsrmntXPropLong(pm, MsrmntXPropsEnum.lrFigId);
+            ulong figId = MsrmntXProps.GetMsrmntXPropLong(pm, MsrmntXPropsEnum.lrFigId);
 
             // Only figures with a layer get an id. Any other object keeps returning zero, and the
             // call is tried again each time.
-            if (LrFigId == 0 && pm is vdFigure)
+            if (figId == 0 && pm is vdFigure)
                 if ((pm as vdFigure).Layer != null)
                 {
                     // The layer hands out the next id, and it is stored so that repeat calls give
                     // the same number.
-                    LrFigId = (pm as vdFigure).Layer.GetNextLrId();
-                    MsrmntXProps.SetMsrmntXProp(pm, MsrmntXPropsEnum.lrFigId, LrFigId);
+                    figId = (pm as vdFigure).Layer.GetNextLrId();
+                    MsrmntXProps.SetMsrmntXProp(pm, MsrmntXPropsEnum.lrFigId, figId);
                 }
-            return LrFigId;
+            return figId;
            
         }
     }
