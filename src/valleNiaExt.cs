@@ -31,11 +31,11 @@ namespace valleNia {
 		public static string RsrcMainFrmName { get { return "ExnMainFrm"; } }
 		public static string CountBlocksPath {
 			get {
-				string tmpRlt = ilStandardLIB.ExecutingAssemblyFolder + @"\Images\Count\";
-				string path = tmpRlt + ilLIB.LanguageTwoLetters;
+				string countFolder = ilStandardLIB.ExecutingAssemblyFolder + @"\Images\Count\";
+				string path = countFolder + ilLIB.LanguageTwoLetters;
 				// The folder for the current UI language is used only when it exists and holds
 				// files. Otherwise the English folder is used.
-				return ((System.IO.Directory.Exists(path)) && (System.IO.Directory.GetFiles(path).Length > 0)) ? path : tmpRlt + "en";
+				return ((System.IO.Directory.Exists(path)) && (System.IO.Directory.GetFiles(path).Length > 0)) ? path : countFolder + "en";
 			}
 		}
 		public static VectorDraw.Render.ImageBind.ImageInterpolationMode InterpolationMode { get { return (ilAppSettings.AppSettings.ImageInterpolationMode == 1) ? VectorDraw.Render.ImageBind.ImageInterpolationMode.Bilinear : VectorDraw.Render.ImageBind.ImageInterpolationMode.NearestNeighbor; } }
@@ -248,8 +248,7 @@ namespace valleNia {
 			if(sheets.Count == 0) return;
 			vdPrint printer = sheets[0].GetPrinter();
 			if(printer == null) return;
-			PrintDocument pD = new PrintDocument();
-			pD = printer.UpdatePrinterFromProperties();
+			PrintDocument pD = printer.UpdatePrinterFromProperties();
 			PrintEventArgs ev = new PrintEventArgs();
 			pD.DocumentName = "Measurements";
 			// On a printer without colour, output switches to monochrome before any sheet is sent.
@@ -394,7 +393,7 @@ namespace valleNia {
 			// The first filter entry joins every pattern from the four groups, for example
 			// "*.dxf;*.emf;*.wmf;*.bmp;...;*.pdf". It becomes the default "All drawing files"
 			// choice. exts[3] is empty outside DevMode, so appending it adds nothing.
-			openFilter = String.Format("All drawing files ({0})|{0}|", openFilter, openFilter) + exts[0] + exts[1] + exts[2] + exts[3];
+			openFilter = String.Format("All drawing files ({0})|{0}|", openFilter) + exts[0] + exts[1] + exts[2] + exts[3];
 		}
 		private static void Doc_OnGetSaveFileFilterFormat(ref string saveFilter) {
 			string ext = "";

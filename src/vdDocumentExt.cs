@@ -55,14 +55,14 @@ namespace valleNia
         {
             // Measurement layers, xref layers, layer "0", the helper empty layer and the temp
             // special layer are never listed as drawing layers.
-            if (lr.Deleted || lr.IsMeasurementLayer() || lr.LayerIs(SpecialLayers.XRefs) || lr.Name == "0" || lr.Name == "EMPTY_LAYER_240B15FB_A247_4E68_840B_9D51EC735CBE" || lr.LayerIs(SpecialLayers.Temp_CB0D4185_AD5E_45AE_95BE_701C36E7D56B)) return;
+            if (lr.Deleted || lr.IsMeasurementLayer() || lr.LayerIs(SpecialLayers.XRefs) || lr.Name == "0" || lr.Name == valleNiaExt.EmptyLayerName || lr.LayerIs(SpecialLayers.Temp_CB0D4185_AD5E_45AE_95BE_701C36E7D56B)) return;
             string descr = lr.Name + (XREFName != "" ? string.Format(" (XREF {0})", XREFName) : "");
             // Single quotes are doubled in the description. The duplicate check below compares
             // this escaped form.
             descr = descr.Replace("'", "''");
             // The first layer with a given description wins; later duplicates, for example from
             // another xref with the same name, are dropped.
-            alcLayer alcLr = layers.ToList().Find(p => p.Descr == descr);
+            alcLayer alcLr = layers.Find(p => p.Descr == descr);
             if (alcLr != null) return;
             // Saved sheet flags, when present, override the layer's own color and visibility.
             // Without them, colour comes from the pen, the BW colour is the default, and
@@ -411,7 +411,7 @@ namespace valleNia
             // leaves the weight unchanged.
             if (valleNiaExt.singleton.SpecialLayerDefaultColor[IdxOfLrProps] != Color.Empty) aLr.PenColor = new vdColor(valleNiaExt.singleton.SpecialLayerDefaultColor[IdxOfLrProps]);
             else aLr.PenColor = new vdColor(vdColor.ColorType.ByLayer);
-            if (valleNiaExt.singleton.SpecialLayerDefaultLineType[IdxOfLrProps] != "") aLr.LineType = aLr.Document.LineTypes.FindName(valleNiaExt.singleton.SpecialLayerDefaultLineType[(int)lrType]);
+            if (valleNiaExt.singleton.SpecialLayerDefaultLineType[IdxOfLrProps] != "") aLr.LineType = aLr.Document.LineTypes.FindName(valleNiaExt.singleton.SpecialLayerDefaultLineType[IdxOfLrProps]);
             if (valleNiaExt.singleton.SpecialLayerDefaultLineWeight[IdxOfLrProps] != VdConstLineWeight.IgnoreWeight) aLr.LineWeight = valleNiaExt.singleton.SpecialLayerDefaultLineWeight[IdxOfLrProps];
             return aLr;
         }
@@ -623,11 +623,11 @@ namespace valleNia
         }
         public static vdLayer EmptyLayer(this vdDocument doc)
         {
-            vdLayer lr = doc.Layers.FindName("EMPTY_LAYER_240B15FB_A247_4E68_840B_9D51EC735CBE");
+            vdLayer lr = doc.Layers.FindName(valleNiaExt.EmptyLayerName);
             if (lr == null)
             {
                 lr = new vdLayer();
-                lr.Name = "EMPTY_LAYER_240B15FB_A247_4E68_840B_9D51EC735CBE";
+                lr.Name = valleNiaExt.EmptyLayerName;
                 lr.SetUnRegisterDocument(doc);
                 lr.setDocumentDefaults();
                 doc.Layers.AddItem(lr);
@@ -679,15 +679,15 @@ namespace valleNia
         {
             if (doc.ActiveLayOut == null) return null;
             if (doc.ActiveLayOut.OverAllActiveAction == null) return null;
-            gPoint viewCoord = doc.ActiveLayOut.OverAllActiveAction.MouseLocation;
-            if (viewCoord != null)
+            gPoint mouseWorld = doc.ActiveLayOut.OverAllActiveAction.MouseLocation;
+            if (mouseWorld != null)
             {
-                gPoint pointCoord = doc.World2PixelMatrix.Transform(viewCoord);
+                gPoint mousePixel = doc.World2PixelMatrix.Transform(mouseWorld);
                 int P = doc.ActiveLayOut.Render.GlobalProperties.PickSize;
                 // Builds a square pick box of PickSize pixels centred on the mouse. With integer
                 // halving, P=6 gives ±3 and P=5 gives ±2.
-                System.Drawing.Point p1Pix = new System.Drawing.Point((int)pointCoord.x - P / 2, (int)pointCoord.y - P / 2);
-                System.Drawing.Point p2Pix = new System.Drawing.Point((int)pointCoord.x + P / 2, (int)pointCoord.y + P / 2);
+                System.Drawing.Point p1Pix = new System.Drawing.Point((int)mousePixel.x - P / 2, (int)mousePixel.y - P / 2);
+                System.Drawing.Point p2Pix = new System.Drawing.Point((int)mousePixel.x + P / 2, (int)mousePixel.y + P / 2);
                 gPoints pts = new gPoints();
                 pts.Add(doc.ActiveLayOut.Render.Pixel2View(p1Pix));
                 pts.Add(doc.ActiveLayOut.Render.Pixel2View(p2Pix));
@@ -808,8 +808,8 @@ namespace valleNia
                 // World units per output pixel, used to turn the pixel margin into drawing units.
                 // For example, a height of 50 with FixedHeight 500 gives 0.1, so a 10-pixel margin
                 // adds 1 unit of width.
-                double marginIfPixels = bxView.Height / FixedHeight;
-                bxView.AddWidth(marginIfPixels * marginInPixels);
+                double unitsPerPixel = bxView.Height / FixedHeight;
+                bxView.AddWidth(unitsPerPixel * marginInPixels);
                 // The width keeps the view's aspect ratio and is at least 1 pixel.
                 int imgWidth = (int)Math.Round(FixedHeight * bxView.Width / bxView.Height);
                 imgWidth = imgWidth == 0 ? 1 : imgWidth;
@@ -1283,8 +1283,8 @@ namespace valleNia
             Dimension.Style = Doc.alcDimStyle();
             Dimension.dimType = VdConstDimType.dimAligned;
 
-            gPoint st = new gPoint(StartPoint.x * (1), StartPoint.y * (1), 0);
-            gPoint end = new gPoint(EndPoint.x * (1), EndPoint.y * (1), 0);
+            gPoint st = new gPoint(StartPoint.x, StartPoint.y, 0);
+            gPoint end = new gPoint(EndPoint.x, EndPoint.y, 0);
             Dimension.DefPoint1 = new gPoint(st);
             Dimension.DefPoint2 = new gPoint(end);
             // 0.785... and 1.570... are about π/4 and π/2. With a distance of 0, the line position
@@ -1478,7 +1478,7 @@ namespace valleNia
             {
                 if (dwgUnit == "" || UnitsLIB.StandardUnits(units, 3).IndexOf(dwgUnit, StringComparison.OrdinalIgnoreCase) < 0) sysUnit = 3;
             }
-            if (sysUnit != -1)  dc.DrawingPropsOfSheet(proj).Unit = UnitsLIB.DefaultLinearUnit(units, Convert.ToInt32(sysUnit));
+            if (sysUnit != -1)  dc.DrawingPropsOfSheet(proj).Unit = UnitsLIB.DefaultLinearUnit(units, sysUnit);
             return dc.DrawingPropsOfSheet(proj).Unit;
         }
         public static string FormatDim(this vdDocument dc, double len, IProjectDomainExt proj)
@@ -1520,14 +1520,14 @@ namespace valleNia
             double w = 1;
             // Fits the image inside the box using the smaller of the two unit-per-pixel ratios.
             // For example, a 100x50 box with a 1024x512 image gives about 0.0977, so w=100.
-            double dr = bx.Width / (double)ImgDef.Width;
-            double dl = bx.Height / (double)ImgDef.Height;
+            double dr = bx.Width / ImgDef.Width;
+            double dl = bx.Height / ImgDef.Height;
             double d = Math.Min(dr, dl);
             w = ImgDef.Width * d;
             vdBlock blk = doc.Blocks.Add(blkName);
-            vdImage imppeter = new vdImage(doc, ImgDef, new gPoint(bx.Left, bx.Bottom, 0), w, 0);
-            imppeter.Display = VdConstImg.IMG_SHOW | VdConstImg.IMG_INVERTDATA;
-            blk.Entities.AddItem(imppeter);
+            vdImage img = new vdImage(doc, ImgDef, new gPoint(bx.Left, bx.Bottom, 0), w, 0);
+            img.Display = VdConstImg.IMG_SHOW | VdConstImg.IMG_INVERTDATA;
+            blk.Entities.AddItem(img);
             blk.Origin = new gPoint(blk.BoundingBox().Left, blk.BoundingBox().Bottom, 0);
             return blk;
         }
@@ -1566,7 +1566,7 @@ namespace valleNia
                 returnedHeightOfimage = Math.Max(2, returnedHeightOfimage); //VectorDraw.Render.GDIDraw.DIB.CreateDIB(): Width, Height must be greater than 0
                 returnedWidthOfimage = Math.Max(2, returnedWidthOfimage);
                 Bitmap aBmp = new Bitmap(returnedWidthOfimage, returnedHeightOfimage, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage((Image)aBmp);
+                System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage(aBmp);
                 var prevColorPalette = aDoc.ActiveLayOut.Render.ColorPalette;
                 // Renders by-layer colours for the capture, then restores the previous palette
                 // mode.
@@ -1580,8 +1580,7 @@ namespace valleNia
                 byte[] b = ms.ToArray();
                 ms.Dispose();
                 aBmp.Dispose();
-                string imgDefName = imgName;
-                imgDef = doc.Images.Add(imgDefName);
+                imgDef = doc.Images.Add(imgName);
                 imgDef.InternalSetBytes(new VectorDraw.Geometry.ByteArray(b));
                 imgDef.InterpolationMode = valleNiaExt.InterpolationMode;
             }
@@ -1703,11 +1702,11 @@ namespace valleNia
 
                 IntPtr hDC = GDI.IntCreateDC("DISPLAY", "", "", IntPtr.Zero);
                 System.Drawing.Imaging.Metafile aMetafile = new System.Drawing.Imaging.Metafile(fileName, hDC, rec, metafileFrameUnit, System.Drawing.Imaging.EmfType.EmfPlusDual, "FromVectorDraw6");
-                Color prevPaperColor = doc.ActiveRender.BkColor;
-                Size prevPaperSize = new Size(imageSaveWidth, imageSaveSize);
-                Graphics gr = Graphics.FromImage((Image)aMetafile);
+                Color paperColor = doc.ActiveRender.BkColor;
+                Size paperSize = new Size(imageSaveWidth, imageSaveSize);
+                Graphics gr = Graphics.FromImage(aMetafile);
                 gr.PageUnit = GraphicsUnit.Pixel;
-                sel.RenderToGraphics(gr, (Bitmap)null, prevPaperColor, doc.ActiveRender, prevPaperSize, aBox);
+                sel.RenderToGraphics(gr, (Bitmap)null, paperColor, doc.ActiveRender, paperSize, aBox);
                 gr.Dispose();
                 sel.RemoveAllElements();
                 aMetafile.Dispose();
@@ -2135,7 +2134,7 @@ namespace valleNia
         }
         public static vdInsert DocToInsert(this vdDocument doc, string blockName)
         {
-            var blk = doc.BlockFromDoc(blockName);
+            doc.BlockFromDoc(blockName);
             return doc.AddInsert(blockName, null);
         }
 
@@ -2145,7 +2144,7 @@ namespace valleNia
             gPoint p = doc.ActiveLayOut.ActiveActionRender.World2Pixelmatrix.Transform(pt);
             System.Drawing.Point pntP = new System.Drawing.Point((int)p.x, (int)p.y);
             // LockDXF is used during the pick, and the previous method is restored.
-            vdDocument.LockLayerMethodEnum langferToRestore = doc.LockLayerMethod;
+            vdDocument.LockLayerMethodEnum lockMethodToRestore = doc.LockLayerMethod;
             try
             {
                 doc.LockLayerMethod = vdDocument.LockLayerMethodEnum.LockDXF;
@@ -2154,7 +2153,7 @@ namespace valleNia
             }
             finally
             {
-                doc.LockLayerMethod = langferToRestore;
+                doc.LockLayerMethod = lockMethodToRestore;
             }
         }
         public static vdDocument DuplicateDocument(this vdDocument SourceDoc, vdDocument DestinationDoc)
@@ -2204,9 +2203,9 @@ namespace valleNia
         {
             if (dc == null) return new vdSelection("VDGRIPSET_NO_DOC");
             // There is one grip set per layout and viewport, named from their handles.
-            string layoutHndl = "VDGRIPSET_" + dc.ActiveLayOut.Handle.ToStringValue() + (dc.ActiveLayOut.ActiveViewPort != null ? dc.ActiveLayOut.ActiveViewPort.Handle.ToStringValue() : "");
-            vdSelection hlSet = dc.ActiveLayOut.Document.Selections.FindName(layoutHndl);
-            if (hlSet == null) hlSet = dc.ActiveLayOut.Document.Selections.Add(layoutHndl);
+            string gripSetName = "VDGRIPSET_" + dc.ActiveLayOut.Handle.ToStringValue() + (dc.ActiveLayOut.ActiveViewPort != null ? dc.ActiveLayOut.ActiveViewPort.Handle.ToStringValue() : "");
+            vdSelection hlSet = dc.ActiveLayOut.Document.Selections.FindName(gripSetName);
+            if (hlSet == null) hlSet = dc.ActiveLayOut.Document.Selections.Add(gripSetName);
             if (visibleOnly)
             {
                 bool breakLoop = false;
@@ -2232,10 +2231,10 @@ namespace valleNia
         {
             // The flag may hold a "MeasurementGid" token or a plain GUID. An empty GUID returns
             // null.
-            Guid grid = ilLIB.ReadToken("MeasurementGid", flag, ";").GetGuid();
-            if (grid == Guid.Empty) grid = flag.GetGuid();
-            if (grid == Guid.Empty) return null;
-            vdLayer lr = doc.GetLayerOnXProp(MsrmntFields.MSRMNTGID.ToString(), grid.ToString());
+            Guid gid = ilLIB.ReadToken("MeasurementGid", flag, ";").GetGuid();
+            if (gid == Guid.Empty) gid = flag.GetGuid();
+            if (gid == Guid.Empty) return null;
+            vdLayer lr = doc.GetLayerOnXProp(MsrmntFields.MSRMNTGID.ToString(), gid.ToString());
             return lr;
         }
     }
