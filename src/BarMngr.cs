@@ -32,8 +32,8 @@ namespace valleNia {
     /// </summary>
     public static BarItem GetItem(BarMngrItem barItem) {
       if (MainFrm.BarItems != null) {
-        foreach (BarItem bt1 in MainFrm.BarItems)
-          if (String.Compare(bt1.Name, barItem.ToString(), true) == 0) return bt1;
+        foreach (BarItem bt in MainFrm.BarItems)
+          if (String.Compare(bt.Name, barItem.ToString(), true) == 0) return bt;
       }
       return null;
     }

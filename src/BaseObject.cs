@@ -32,7 +32,7 @@ namespace valleNia
         protected bool svStr ( ref string oldVal, string newVal )
         {
             // Two nulls count as equal. Null versus any string counts as a change.
-            if ( oldVal != null ? string.Compare ( oldVal, newVal ) != 0.0 : newVal != null )
+            if ( oldVal != null ? string.Compare ( oldVal, newVal ) != 0 : newVal != null )
             {
                 SetIsDirty ( );
                 oldVal = newVal;

@@ -81,9 +81,9 @@ namespace valleNia {
       // flags with IsBW false and layers taken from the document.
       if (dt.Rows.Count == 1 && dt.Rows[0]["RTData"] != DBNull.Value) {
         try {
-          byte[] ms = (byte[])dt.Rows[0]["RTData"];
-          MemoryStream strm = new MemoryStream(ms);
-          rslt = ilLIB.MscDeSerializeObject<SheetFlags>(strm, typeof(DrngLayersProps), typeof(DrngLayerProps)) as SheetFlags;
+          byte[] rtData = (byte[])dt.Rows[0]["RTData"];
+          MemoryStream strm = new MemoryStream(rtData);
+          rslt = ilLIB.MscDeSerializeObject<SheetFlags>(strm, typeof(DrngLayersProps), typeof(DrngLayerProps));
           // Clearing must come before SetProps so that PrepareProps re-adds every layer with
           // default values.
           if (rslt.Version != CurVersion) rslt.ClearLayerProps();

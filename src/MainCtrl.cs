@@ -130,10 +130,9 @@ namespace valleNia
         // Notification Handler -> an entrance for processing notification messages that come from all clients registered on clients group.
         public virtual bool HandleNotification(INotificationMessage message)
         {
-            ProjectViewNotificationMessage msg1;
             if (message is ProjectViewNotificationMessage)
             {
-                switch ((msg1 = message as ProjectViewNotificationMessage).Code)
+                switch ((message as ProjectViewNotificationMessage).Code)
                 {
                     case ProjectViewNotificationCode.ProjectLevelEnter:
                         SetButtons();

@@ -90,9 +90,9 @@ namespace valleNia
                         if (changed)
                         {
                             update = true;
-                            IMsrmntBase Msrmnt = prj.MdtrExec(ProjMdtrActions.maMbGetMsrmnt, lr, false) as IMsrmntBase;
+                            IMsrmntBase msrmnt = prj.MdtrExec(ProjMdtrActions.maMbGetMsrmnt, lr, false) as IMsrmntBase;
 
-                           Msrmnt.Calculate(false, false, true, true, null);
+                           msrmnt.Calculate(false, false, true, true, null);
                         }
 
 

@@ -38,7 +38,7 @@ namespace valleNia
                 Terminate(false);
                 // This must be assigned before StartUp, because StartUp and the code it calls
                 // reach the instance through CommonInfo.exnServices.
-                CommonInfo.exnServices = new exnServices() as IHostServices;
+                CommonInfo.exnServices = new exnServices();
                 // The same datastore spec is used for projects, library and application
                 // management.
                 ExnAppServices.StartUp(new ExnDataStores() { Proj = dsSpec, Lib = dsSpec, AppMngmnt = dsSpec });                
@@ -168,7 +168,7 @@ namespace valleNia
             if (!ilLIB.AppFlags.DisableUserIsAlive || m_RentStandalone != null)
             {
                 m_UserIsAliveTimer = new Timer();
-                m_UserIsAliveTimer.Tick += new EventHandler(m_Timer_Tick);
+                m_UserIsAliveTimer.Tick += new EventHandler(m_UserIsAliveTimer_Tick);
                 // The setting is in minutes and the Timer wants milliseconds. For example 5
                 // minutes gives 5 * 60 * 1000 = 300000 ms. A value of zero or less makes the
                 // Interval setter throw.
@@ -176,7 +176,7 @@ namespace valleNia
                 m_UserIsAliveTimer.Enabled = true;
             }
         }
-        private void m_Timer_Tick(object sender, EventArgs e)
+        private void m_UserIsAliveTimer_Tick(object sender, EventArgs e)
         {
             UserIsAlive();
         }
@@ -188,94 +188,94 @@ namespace valleNia
             // The token for typeName is read from the ';' separated spec and split at the first
             // '.' into module and class name. A name that matches no branch returns null instead
             // of throwing.
-            string s = ilLIB.ReadToken(typeName, servicesSpec, ";");
-            string Module = ilStandardLIB.StrUpToToken(ref s, ".");
-            if (Module.Equals("exnServerHost", StringComparison.InvariantCultureIgnoreCase))
+            string className = ilLIB.ReadToken(typeName, servicesSpec, ";");
+            string moduleName = ilStandardLIB.StrUpToToken(ref className, ".");
+            if (moduleName.Equals("exnServerHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("exnServerProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("exnServerProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new exnServerHost.exnServerProjectsHostServices(dsSpec);
-                else if (s.Equals("exnServerLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("exnServerLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new exnServerHost.exnServerLibHostServices(dsSpec);
-                else if (s.Equals("exnServerApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("exnServerApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new exnServerHost.exnServerApplicationManagementHostServices(dsSpec);
             }
-            else if (Module.Equals("exnHost", StringComparison.InvariantCultureIgnoreCase))
+            else if (moduleName.Equals("exnHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("exnProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("exnProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new exnHost.exnProjectsHostServices(dsSpec);
-                else if (s.Equals("valleNiaHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("valleNiaHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new exnHost.valleNiaHostServices(dsSpec);
-                else if (s.Equals("exnApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("exnApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new exnHost.exnApplicationManagementHostServices(dsSpec);
             }
-            else if (Module.Equals("cxnHost", StringComparison.InvariantCultureIgnoreCase))
+            else if (moduleName.Equals("cxnHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("cxnProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("cxnProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new cxnHost.cxnProjectsHostServices(dsSpec);
-                else if (s.Equals("cxnLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("cxnLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new cxnHost.cxnLibHostServices(dsSpec);
-                else if (s.Equals("cxnApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("cxnApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new cxnHost.cxnApplicationManagementHostServices(dsSpec);
             }
-            else if (Module.Equals("exnMdbHost", StringComparison.InvariantCultureIgnoreCase))
+            else if (moduleName.Equals("exnMdbHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("exnMdbProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("exnMdbProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new exnMdbHost.exnMdbProjectsHostServices(dsSpec);
-                else if (s.Equals("exnMdbLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("exnMdbLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new exnMdbHost.exnMdbLibHostServices(dsSpec);
             }
-            else if (Module.Equals("ampHost", StringComparison.InvariantCultureIgnoreCase))
+            else if (moduleName.Equals("ampHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("ampProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("ampProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampHost.ampProjectsHostServices(dsSpec);
-                else if (s.Equals("ampLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("ampLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampHost.ampLibHostServices(dsSpec);
-                else if (s.Equals("ampApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("ampApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampHost.ampApplicationManagementHostServices(dsSpec);
             }
-			else if (Module.Equals("aceHost", StringComparison.InvariantCultureIgnoreCase))
+			else if (moduleName.Equals("aceHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("aceProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("aceProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new aceHost.aceProjectsHostServices(dsSpec);
-                else if (s.Equals("aceLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("aceLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new aceHost.aceLibHostServices(dsSpec);
-                else if (s.Equals("aceApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("aceApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new aceHost.aceApplicationManagementHostServices(dsSpec);
             }
-            else if (Module.Equals("ampSSHost", StringComparison.InvariantCultureIgnoreCase))
+            else if (moduleName.Equals("ampSSHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("ampSSProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("ampSSProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampSSHost.ampSSProjectsHostServices(dsSpec);
-                else if (s.Equals("ampSSLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("ampSSLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampSSHost.ampSSLibHostServices(dsSpec);
-                else if (s.Equals("ampSSApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("ampSSApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampSSHost.ampSSApplicationManagementHostServices(dsSpec);
             }
-            else if (Module.Equals("ampSASSHost", StringComparison.InvariantCultureIgnoreCase))
+            else if (moduleName.Equals("ampSASSHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("ampSASSProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("ampSASSProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampSASSHost.ampSASSProjectsHostServices(dsSpec);
-                else if (s.Equals("ampSASSLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("ampSASSLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampSASSHost.ampSASSLibHostServices(dsSpec);
-                else if (s.Equals("ampSASSApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("ampSASSApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new ampSASSHost.ampSASSApplicationManagementHostServices(dsSpec);
             }
-            else if (Module.Equals("bzprcHost", StringComparison.InvariantCultureIgnoreCase))
+            else if (moduleName.Equals("bzprcHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("bzprcProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("bzprcProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new bzprcHost.bzprcProjectsHostServices(dsSpec);
-                else if (s.Equals("bzprcLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("bzprcLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new bzprcHost.bzprcLibHostServices(dsSpec);
-                else if (s.Equals("bzprcApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("bzprcApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new bzprcHost.bzprcApplicationManagementHostServices(dsSpec);
             }
-            else if (Module.Equals("prjvHost", StringComparison.InvariantCultureIgnoreCase))
+            else if (moduleName.Equals("prjvHost", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (s.Equals("prjvProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
+                if (className.Equals("prjvProjectsHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new prjvHost.prjvProjectsHostServices(dsSpec);
-                else if (s.Equals("prjvLibHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("prjvLibHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new prjvHost.prjvLibHostServices(dsSpec);
-                else if (s.Equals("prjvApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
+                else if (className.Equals("prjvApplicationManagementHostServices", StringComparison.InvariantCultureIgnoreCase))
                     myService = new prjvHost.prjvApplicationManagementHostServices(dsSpec);
             }
 						
@@ -351,20 +351,20 @@ namespace valleNia
         public void SaveSetting(string settingCode, object value)
         {
             if (ExnDataStores == null) return;
-            HostServices.Services savesrv = new HostServices.Services(ExnDataStores);
-            savesrv.AppMngmntHostServices.SaveSetting(settingCode, value);
+            HostServices.Services srv = new HostServices.Services(ExnDataStores);
+            srv.AppMngmntHostServices.SaveSetting(settingCode, value);
         }
         public object ReadSetting(string settingCode)
         {
             if (ExnDataStores == null) return null;
-            HostServices.Services savesrv = new HostServices.Services(ExnDataStores);
-            return savesrv.AppMngmntHostServices.ReadSetting(settingCode);
+            HostServices.Services srv = new HostServices.Services(ExnDataStores);
+            return srv.AppMngmntHostServices.ReadSetting(settingCode);
         }
         public void DeleteKeyTree(string subkey)
         {
             if (ExnDataStores == null) return;
-            HostServices.Services savesrv = new HostServices.Services(ExnDataStores);
-            savesrv.AppMngmntHostServices.DeleteSetting(subkey);
+            HostServices.Services srv = new HostServices.Services(ExnDataStores);
+            srv.AppMngmntHostServices.DeleteSetting(subkey);
         }
         public void SetDrawingsTypes(object dsSpec)
         {
@@ -382,11 +382,11 @@ namespace valleNia
                 {
                     if (dr["DRNGDoc"] != DBNull.Value)
                     {
-                        Drawings vdDoc = new Drawings(ds, new Guid(dr["DRNGProjGID"].ToString()));
-                        VectorDraw.Professional.vdObjects.vdDocument vDoc = vdDoc.DocFromDataRow(dr, "");
+                        Drawings drawings = new Drawings(ds, new Guid(dr["DRNGProjGID"].ToString()));
+                        VectorDraw.Professional.vdObjects.vdDocument doc = drawings.DocFromDataRow(dr, "");
                         // A drawing counts as an image only when its active layout holds exactly
                         // one entity and that entity is a vdImage. Otherwise it is vector.
-                        dr["DrngType"] = (vDoc.ActiveLayOut.Entities.Count == 1 && vDoc.ActiveLayOut.Entities[0] as VectorDraw.Professional.vdFigures.vdImage != null) ? DrawingType.dtImage : DrawingType.dtVector;
+                        dr["DrngType"] = (doc.ActiveLayOut.Entities.Count == 1 && doc.ActiveLayOut.Entities[0] as VectorDraw.Professional.vdFigures.vdImage != null) ? DrawingType.dtImage : DrawingType.dtVector;
                     }
                     else dr["DrngType"] = DrawingType.dtVector;
                 }

@@ -207,8 +207,7 @@ using ILVSLib.Notifications;
             ContainerControl aFrm = FormInTabPage(aTabPage);
             if (aFrm != null)
             {
-                if (aFrm != null)
-                    RemovePage(aTabPage);
+                RemovePage(aTabPage);
             }
         }
 
