@@ -404,7 +404,7 @@ namespace DevExpress.XtraBars
         // A button on a bar, a menu entry in a drop-down.
         protected virtual ToolStripItem NewView(bool inMenu)
         {
-            return inMenu ? new ToolStripMenuItem() : (ToolStripItem)new ToolStripButton();
+            return inMenu ? new ToolStripMenuItem() : new ToolStripButton();
         }
 
         internal ToolStripItem CreateView(BarItemLink link, bool inMenu)
@@ -462,7 +462,7 @@ namespace DevExpress.XtraBars
 
         protected override ToolStripItem NewView(bool inMenu)
         {
-            ToolStripDropDownItem dd = inMenu ? new ToolStripMenuItem() : (ToolStripDropDownItem)new ToolStripDropDownButton();
+            ToolStripDropDownItem dd = inMenu ? new ToolStripMenuItem() : new ToolStripDropDownButton();
             Fill(dd);
             dd.DropDownOpening += (s, e) =>
             {

@@ -358,7 +358,7 @@ namespace HostServices
         public void UpdateRTInfo(string userId, Guid projGID, Guid objGID, string code, string rtInfo, MemoryStream data)
         {
             Datastore.Execute("INSERT OR REPLACE INTO exnRTInfo (UserId, ProjGID, ObjGID, RTCode, RTInfo, RTData) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
-                userId, projGID, objGID, code, rtInfo, data != null ? (object)data.ToArray() : DBNull.Value);
+                userId, projGID, objGID, code, rtInfo, data != null ? data.ToArray() : DBNull.Value);
         }
         /// <summary>
         /// The stored template parameters of the datastore, or null.

@@ -216,7 +216,6 @@ namespace VectorDraw.Geometry
             int n = off.Count;
             if (n == 0) return r;
             gPoint[] starts = new gPoint[n], ends = new gPoint[n];
-            List<Seg> bridges = new List<Seg>();
             Seg[] bridgeAfter = new Seg[n];
             for (int i = 0; i < n; i++) { starts[i] = off[i].A; ends[i] = off[i].B; }
             int joins = closed ? n : n - 1;

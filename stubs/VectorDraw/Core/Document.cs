@@ -218,7 +218,6 @@ namespace VectorDraw.Professional.vdObjects
                     r.Add(f);
                     if (includeNested)
                     {
-                        vdDimension d = f as vdDimension;
                         vdLeader ld = f as vdLeader;
                         vdInsert ins = f as vdInsert;
                         if (ld != null && ld.LeaderMText != null) r.Add(ld.LeaderMText);
@@ -265,8 +264,7 @@ namespace VectorDraw.Professional.vdObjects
             foreach (vdFigure f in sel.ToArray())
             {
                 if (f == null || f.Deleted) continue;
-                vdFigure c = ImportFigure(f);
-                ActiveLayOut.Entities.AddItem(c);
+                ActiveLayOut.Entities.AddItem(ImportFigure(f));
             }
         }
 

@@ -638,7 +638,7 @@ namespace VectorDraw.Professional.vdFigures
         public override List<Seg> GetSegments()
         {
             List<Seg> r = new List<Seg>();
-            for (int f = 0; f + 4 < FaceList.Count + 1 && f + 3 < FaceList.Count; f += 5)
+            for (int f = 0; f + 3 < FaceList.Count; f += 5)
             {
                 List<gPoint> pts = new List<gPoint>();
                 for (int k = 0; k < 4; k++)

@@ -266,7 +266,7 @@ namespace VectorDraw.Professional.vdObjects
         {
             if (fig == null || fig.Deleted) return false;
             bool ok = true;
-            if (ok && FilterProperty != null) FilterProperty(this, fig, ref ok);
+            if (FilterProperty != null) FilterProperty(this, fig, ref ok);
             return ok;
         }
     }

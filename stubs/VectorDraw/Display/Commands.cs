@@ -122,8 +122,7 @@ namespace VectorDraw.Professional.ActionUtilities
 
         public bool CmdPolyLine(object points)
         {
-            vdPolyline pl = UserPolyline(true);
-            return pl != null;
+            return UserPolyline(true) != null;
         }
 
         public vdPolyline getUserPolyline() { return UserPolyline(false); }

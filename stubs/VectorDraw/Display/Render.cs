@@ -179,7 +179,7 @@ namespace VectorDraw.Render
             PointF up = ToPixel(new gPoint(ins.x - height * Math.Sin(rotation), ins.y + height * Math.Cos(rotation), ins.z));
             float hPix = (float)Math.Sqrt((up.X - p.X) * (up.X - p.X) + (up.Y - p.Y) * (up.Y - p.Y));
             if (hPix < 1) return;
-            double ang = Math.Atan2(-(up.X - p.X), -(up.Y - p.Y)) * 180 / Math.PI;
+            double ang = Globals.RadiansToDegrees(Math.Atan2(-(up.X - p.X), -(up.Y - p.Y)));
             using (Font f = new Font(string.IsNullOrEmpty(fontName) ? "Arial" : fontName, hPix, bold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel))
             using (Brush b = new SolidBrush(DisplayColor(PenStyle.color)))
             {

@@ -323,7 +323,7 @@ namespace VectorDraw.Render
             gPoints chain = new gPoints();
             foreach (Seg s in segs)
             {
-                if (chain.Count > 0 && !chain[chain.Count - 1].AreEqual(s.A, 1e-9))
+                if (chain.Count > 0 && !chain[chain.Count - 1].AreEqual(s.A, Globals.DefaultPointEquality))
                 {
                     r.DrawPLine(f, chain);
                     chain = new gPoints();

@@ -137,7 +137,7 @@ namespace VectorDraw.Professional.vdObjects
                 memorystream.Position = 0;
                 int b1 = memorystream.ReadByte(), b2 = memorystream.ReadByte();
                 memorystream.Position = 0;
-                Stream src = (b1 == 0x1f && b2 == 0x8b) ? (Stream)new GZipStream(memorystream, CompressionMode.Decompress, true) : memorystream;
+                Stream src = (b1 == 0x1f && b2 == 0x8b) ? new GZipStream(memorystream, CompressionMode.Decompress, true) : memorystream;
                 vdUndoHistory undo = UndoHistory;
                 undo.PushEnable(false);
                 try

@@ -47,7 +47,7 @@ namespace VectorDraw.Serialize
                 if (n is XmlElement && n.Name == en)
                 {
                     parent.RemoveChild(n);
-                    foreach (XmlNode d in ((XmlElement)n).SelectNodes("descendant-or-self::*[@id]"))
+                    foreach (XmlNode d in n.SelectNodes("descendant-or-self::*[@id]"))
                     {
                         object o;
                         if (mObjects.TryGetValue(((XmlElement)d).GetAttribute("id"), out o)) mIds.Remove(o);
